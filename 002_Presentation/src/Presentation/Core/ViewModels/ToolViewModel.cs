@@ -1,0 +1,6 @@
+namespace GALDALOR.Sesam.Manager.Presentation.Core
+{
+    public abstract class ToolViewModel : ContentViewModel, IToolViewModel
+    {
+    }
+}

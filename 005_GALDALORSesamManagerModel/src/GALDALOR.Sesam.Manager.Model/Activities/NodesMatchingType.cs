@@ -1,0 +1,8 @@
+namespace GALDALOR.Sesam.Manager.Model.Activities
+{
+    public enum NodesMatchingType
+    {
+        NodeToElement = 1,
+        NodeToNode
+    }
+}

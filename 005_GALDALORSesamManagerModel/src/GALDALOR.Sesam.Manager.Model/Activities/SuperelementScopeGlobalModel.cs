@@ -1,0 +1,9 @@
+namespace GALDALOR.Sesam.Manager.Model.Activities
+{
+    public enum SuperelementScopeGlobalModel
+    {
+        All,
+        Include,
+        Exclude
+    }
+}

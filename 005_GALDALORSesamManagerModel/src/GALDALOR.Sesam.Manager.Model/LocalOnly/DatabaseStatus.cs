@@ -1,0 +1,8 @@
+namespace GALDALOR.Sesam.Manager.Model
+{
+    public enum DatabaseStatus
+    {
+        New,
+        Old
+    }
+}

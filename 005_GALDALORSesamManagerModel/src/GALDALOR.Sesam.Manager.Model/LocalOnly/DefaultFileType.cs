@@ -1,0 +1,9 @@
+namespace GALDALOR.Sesam.Manager.Model
+{
+    public enum DefaultFileType
+    {
+        SIF,
+        SIN,
+        SIU
+    }
+}

@@ -1,0 +1,15 @@
+using System.ComponentModel;
+
+namespace GALDALOR.Sesam.Manager.Model
+{
+    public enum DocumentFolderOption
+    {
+        [Description("No additional document folder")]
+        None,
+        [Description("Use the root workspace folder as additional document folder")]
+        SameAsWorkspace,
+        [Description("Use the following additional folder")]
+        AdditionalFolder
+    }
+
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace GALDALOR.Sesam.Manager.Model
+{
+    [Serializable]
+    public enum FileSearchOption
+    {
+        TopDirectoryOnly,
+        AllDirectories
+    }
+}

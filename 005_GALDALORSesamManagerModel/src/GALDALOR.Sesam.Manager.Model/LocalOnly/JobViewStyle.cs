@@ -1,0 +1,12 @@
+using System.ComponentModel;
+
+namespace GALDALOR.Sesam.Manager.Model
+{
+    public enum JobViewStyle
+    {
+        [Description("Tree View")]
+        Simple,
+        [Description("Flowchart")]
+        Advanced
+    }
+}

@@ -1,0 +1,38 @@
+namespace GALDALOR.Sesam.Manager.Model
+{
+    public enum SesamApplication
+    {
+        GeniE,
+        HydroD,
+        DeepC,
+        Mimosa,
+        Sestra,
+        Presel,
+        Prepost,
+        Xtract,
+        Usfos,
+        Wajac,
+        Installjac,
+        Framework,
+        Platework,
+        Cutres,
+        Stofat,
+        PatranPre,
+        Postresp_time,
+        Postresp,
+        Gensod,
+        Splice,
+        Pilgen,
+        Submod,
+        General,
+        Sequence,
+        FatigueManager,
+        JsImport,
+        Prefem,
+        Preframe,
+        Waveship,
+        Waloco,
+        Sima,
+        Other
+    }
+}

@@ -1,0 +1,9 @@
+namespace GALDALOR.Sesam.Manager.Model
+{
+    public enum Temperature
+    {
+        delC,
+        delF,
+        delK
+    }
+}

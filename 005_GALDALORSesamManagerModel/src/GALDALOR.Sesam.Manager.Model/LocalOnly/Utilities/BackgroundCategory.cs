@@ -1,0 +1,9 @@
+namespace GALDALOR.Sesam.Manager.Model.Utilities
+{
+    internal enum BackgroundCategory
+    {
+        NumberOfParallelRuns,
+        RunSelectedOnly,
+        ResultsFile
+    }
+}

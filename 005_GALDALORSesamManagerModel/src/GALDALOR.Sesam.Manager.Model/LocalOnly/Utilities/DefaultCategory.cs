@@ -1,0 +1,10 @@
+namespace GALDALOR.Sesam.Manager.Model.Utilities
+{
+    internal enum DefaultCategory
+    {
+        DefaultOutputFileType,
+        DefaultSuperElementKey,
+        DefaultSuperElementNumber,
+        DefaultTopSuperElementNumber
+    }
+}

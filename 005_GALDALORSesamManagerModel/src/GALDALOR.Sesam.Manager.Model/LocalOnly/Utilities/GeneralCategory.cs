@@ -1,0 +1,40 @@
+namespace GALDALOR.Sesam.Manager.Model.Utilities
+{
+    internal enum GeneralCategory
+    {
+        Name,
+        Description,
+        JobStatus,
+        ProgramName,
+        DatabaseName,
+        DatabaseStatus,
+        Workspace,
+        AnalysisType,
+        InputFileLocation,
+        CmdInputFile,
+        UseLocalCmdFile,
+        TCLoadCases,
+        ImportFile,
+        ResultsFile,
+        ResultsFileName,
+        SuperElementNumber,
+        SuperElementKey,
+        GFileNumber,
+        FileType,
+        PrimaryFile,
+        InputFilePath,
+        InputFilePrefix,
+        LoadFilePath,
+        LoadFilePrefix,
+        OutputFilePath,
+        OutputFilePrefix,
+        OutputFileFormat,
+        InputMode,
+        ConsoleStyle,
+        GraphicDriver,
+        ProgramVersion,
+        SelectedLicenses,
+        CommandLineArguments,
+        CommandLine
+    }
+}

@@ -1,0 +1,12 @@
+namespace GALDALOR.Sesam.Manager.Model.Utilities
+{
+    internal enum StaticCategory
+    {
+        DataCheckOnly,
+        StaticEquationSolver,
+        PileSoilInteraction,
+        CenterOfGravity,
+        PrintReaction,
+        StoreForPostprocessing
+    }
+}

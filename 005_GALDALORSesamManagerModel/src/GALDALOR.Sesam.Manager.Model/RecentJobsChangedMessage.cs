@@ -1,0 +1,6 @@
+namespace GALDALOR.Sesam.Manager.Model
+{
+    public class RecentJobsChangedMessage
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace Allegro.TaskExecution
+{
+    public interface IXmlPersistenceContext
+    {
+        XmlNamespaceManager NamespaceManager { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GALDALOR.Sesam.Manager.Common
+{
+    public class CallerMemberNameAttribute : Attribute
+    {
+    }
+}

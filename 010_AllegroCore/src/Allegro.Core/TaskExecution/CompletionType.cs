@@ -1,0 +1,4 @@
+namespace Allegro.TaskExecution
+{
+    public enum CompletionType { None, One, All }
+}

@@ -1,0 +1,9 @@
+namespace Allegro.TaskExecution
+{
+    public interface IContextVariable
+    {
+        string Name { get; }
+
+        object Value { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Allegro.TaskExecution
+{
+    public interface ITaskData
+    {
+        IExecutionContext TaskContext { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Allegro.TaskExecution
+{
+    public enum LogLevel { Verbose, Info, Warning, Error, Off }
+}

@@ -1,0 +1,4 @@
+namespace Allegro.TaskExecution
+{
+    public delegate void TaskExecutionProgressNotification(ITask task, IExecutionContext context, ProgressEventType eventType, double progress, string message);
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Allegro.Framework
+{
+    public class AllegroException : Exception
+    {
+        public AllegroException(string message) : base(message)
+        {
+        }
+    }
+}
