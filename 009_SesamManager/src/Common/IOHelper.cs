@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace GALDALOR.Sesam.Manager.Common
 {
-    public class IOHelper
+    public static class IOHelper
     {
         public const string RelativePathValidatePattern = @"(\\.\\.|\\.|[^\\\\<>:\""|?*/]+)+";
 
@@ -16,7 +16,7 @@ namespace GALDALOR.Sesam.Manager.Common
 
         #region methods
 
-        public static void EnsureFolderExists(string dir)
+        public static void EnsureFolderExists(this string dir)
         {
             if (!Directory.Exists(dir))
             {
@@ -58,7 +58,7 @@ namespace GALDALOR.Sesam.Manager.Common
                     break;
                 }
 
-                if (path1[i] == '\\')
+                if (path1[i] == Path.DirectorySeparatorChar)
                 {
                     lastEqualBackslash = i;
                 }
@@ -79,15 +79,15 @@ namespace GALDALOR.Sesam.Manager.Common
             var sb = new StringBuilder();
             for (; i < path1.Length; ++i)
             {
-                if (path1[i] == '\\')
+                if (path1[i] == Path.DirectorySeparatorChar)
                 {
-                    sb.Append("..\\");
+                    sb.Append(".." + Path.DirectorySeparatorChar);
                 }
             }
 
             if (sb.Length == 0 && path2.Length - 1 == lastEqualBackslash)
             {
-                return ".\\";
+                return "." + Path.DirectorySeparatorChar;
             }
 
             return sb + path2.Substring(lastEqualBackslash + 1);
@@ -204,9 +204,9 @@ namespace GALDALOR.Sesam.Manager.Common
         /// </summary>
         /// <param name="path"></param>
         /// <returns></returns>
-        public static string AppendBackslash(string path)
+        public static string AppendBackslash(this string path)
         {
-            return path.EndsWith(@"\") ? path : path + @"\";
+            return path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? path : path + Path.DirectorySeparatorChar;
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace GALDALOR.Sesam.Manager.Common
             }
         }
 
-        public static void DeleteDir(string dirName)
+        public static void DeleteDir(this string dirName)
         {
             if (string.IsNullOrWhiteSpace(dirName))
             {
@@ -292,7 +292,7 @@ namespace GALDALOR.Sesam.Manager.Common
         }
 
 
-        public static IEnumerable<DirectoryInfo> SafelyEnumerateDirectories(DirectoryInfo root, string searchPattern, SearchOption searchOption)
+        public static IEnumerable<DirectoryInfo> SafelyEnumerateDirectories(this DirectoryInfo root, string searchPattern, SearchOption searchOption)
         {
             try
             {

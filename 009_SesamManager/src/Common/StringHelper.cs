@@ -6,7 +6,7 @@ namespace GALDALOR.Sesam.Manager.Common
 {
     public static class StringHelper
     {
-        public static string Replace(string str, string oldValue, string newValue, StringComparison comparison)
+        public static string Replace(this string str, string oldValue, string newValue, StringComparison comparison)
         {
             var sb = new StringBuilder();
 

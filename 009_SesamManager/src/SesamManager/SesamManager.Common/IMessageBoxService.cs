@@ -24,7 +24,10 @@ namespace GALDALOR.Sesam.Manager.Common
         YesNo,
 
         /// <remarks/>
-        RetryCancel
+        RetryCancel,
+
+        OK = Ok,
+        OKCancel = OkCancel
     }
     
     /// <remarks/>

@@ -15,6 +15,17 @@ namespace GALDALOR.Sesam.Manager.Common
         KeepBoth,
         KeepNewOnlyForAll,
         KeepOldForAll,
-        KeepBothForAll
+        KeepBothForAll,
+
+        // The model's and the UI's names for the same answers.
+        Yes = KeepNewOnly,
+        Copy = KeepNewOnly,
+        No = KeepOld,
+        Keep = KeepOld,
+        CoverAll = KeepNewOnlyForAll,
+        YesToAll = KeepNewOnlyForAll,
+        CopyAlways = KeepNewOnlyForAll,
+        Never = KeepOldForAll,
+        UntilActionCancelled = None
     }
 }

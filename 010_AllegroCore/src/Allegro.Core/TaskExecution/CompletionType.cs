@@ -1,4 +1,4 @@
 namespace Allegro.TaskExecution
 {
-    public enum CompletionType { None, One, All }
+    public enum CompletionType { None, One, All, Failure }
 }

@@ -4,7 +4,7 @@ namespace Allegro.TaskExecution
 {
     public delegate void LogEvent(object eventSource, LogEventArgs eventInfo);
 
-    public enum LogEventTypes { OtherEvent, TaskEvent, ActivityEvent, ApplicationEvent }
+    public enum LogEventTypes { OtherEvent, TaskEvent, ActivityEvent, ApplicationEvent, FailureEvent, User }
 
     public class LogEventArgs : EventArgs
     {

@@ -2,12 +2,13 @@ namespace Allegro.TaskExecution
 {
     public enum ProgressEventType 
     { 
-        TaskStarted, 
-        TaskProgress, 
-        TaskCompleted, 
+        Start, 
+        Progress, 
+        Completed, 
         TaskAborted,
         TaskSuspended,
         TaskResumed,
-        TaskBreaked
+        BreakpointHit,
+        BreakpointResume
     }
 }

@@ -17,6 +17,11 @@ namespace Allegro.TaskExecution
             _Log(message, eventSource, eventType, LogLevel.Warning);
         }
 
+        public static void Error(string message)
+        {
+            _Log(message, null, LogEventTypes.OtherEvent, LogLevel.Error);
+        }
+
         public static void Error(string message, object eventSource, LogEventTypes eventType)
         {
             _Log(message, eventSource, eventType, LogLevel.Error);

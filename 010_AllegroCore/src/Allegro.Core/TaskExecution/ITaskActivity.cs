@@ -1,0 +1,6 @@
+namespace Allegro.TaskExecution
+{
+    public interface ITaskActivity
+    {
+    }
+}
