@@ -28,6 +28,7 @@ namespace GALDALOR.Sesam.Manager.Task
     public enum CallBackResult
     {
         Success,
-        Failed
+        Fail,
+        Error
     }
 }

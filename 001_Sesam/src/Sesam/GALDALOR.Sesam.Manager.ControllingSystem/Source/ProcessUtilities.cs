@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 
 namespace GALDALOR.Sesam.Manager.Task.Util
 {
@@ -45,5 +48,87 @@ namespace GALDALOR.Sesam.Manager.Task.Util
         DetachedProcess = 8u,
         ExtendedStartupinfoPresent = 524288u,
         InheritParentAffinity = 65536u
+    }
+
+    /// <summary>
+    /// struct for the startup information (STARTUPINFO) defined in MSDN
+    /// </summary>
+    public struct StartupInfo
+    {
+        public Int32 cb;
+        public string lpReserved;
+        public string lpDesktop;
+        public string lpTitle;
+        public Int32 dwX;
+        public Int32 dwY;
+        public Int32 dwXSize;
+        public Int32 dwYSize;
+        public Int32 dwXCountChars;
+        public Int32 dwYCountChars;
+        public Int32 dwFillAttribute;
+        public Int32 dwFlags;
+        public UInt16 wShowWindow;
+        public UInt16 cbReserved2;
+        public IntPtr lpReserved2;
+        public IntPtr hStdInput;
+        public IntPtr hStdOutput;
+        public IntPtr hStdError;
+    }
+
+    /// <summary>
+    /// Helpers for the processes that the tasks start.
+    /// </summary>
+    public static class ProcessUtilities
+    {
+        /// <summary>
+        /// Kills the process and all the processes it started, and theirs.
+        /// </summary>
+        /// <param name="process">The root of the process tree.</param>
+        public static void KillRecursively(Process process)
+        {
+            KillRecursively(process.Id);
+        }
+
+        private static void KillRecursively(int processId)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+            {
+                using (Process taskkill = Process.Start(new ProcessStartInfo("taskkill", "/T /F /PID " + processId) { CreateNoWindow = true, UseShellExecute = false }))
+                {
+                    taskkill.WaitForExit();
+                }
+
+                return;
+            }
+
+            // the children are listed before the parent is killed (/proc/<pid>/stat reads "pid (name) state ppid ...")
+            var children = Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(d => d.All(char.IsDigit)).Where(d =>
+            {
+                try
+                {
+                    string stat = File.ReadAllText("/proc/" + d + "/stat");
+                    return stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1] == processId.ToString();
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            }).Select(int.Parse).ToList();
+
+            try
+            {
+                Process.GetProcessById(processId).Kill();
+            }
+            catch (ArgumentException)
+            {
+                // already gone
+            }
+            catch (InvalidOperationException)
+            {
+                // already exited
+            }
+
+            children.ForEach(KillRecursively);
+        }
     }
 }
