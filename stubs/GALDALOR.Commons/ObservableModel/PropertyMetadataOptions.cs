@@ -1,0 +1,61 @@
+// Stands in for the maker's GALDALOR.Commons.ObservableModel.PropertyMetadataOptions (flags given to ObservableProperty.Register).
+using System;
+
+namespace GALDALOR.Commons.ObservableModel
+{
+    [Flags]
+    public enum PropertyMetadataOptions : long
+    {
+        None = 0,
+        AffectsArrange = 1L << 0,
+        AffectsBuildCommandLine = 1L << 1,
+        AffectsCollectCommentProperty = 1L << 2,
+        AffectsCommandLine = 1L << 3,
+        AffectsExecuteScript = 1L << 4,
+        AffectsExecutionCache = 1L << 5,
+        AffectsOutputSesamFile = 1L << 6,
+        AffectsRender = 1L << 7,
+        AffectsRule = 1L << 8,
+        AffectsSerialization = 1L << 9,
+        AffectsState = 1L << 10,
+        AffectsUndo = 1L << 11,
+        CopyDefaultValueOnCreatingJob = 1L << 12,
+        DoNotInvalidate = 1L << 13,
+        DoNotTransactional = 1L << 14,
+        EnableTracking = 1L << 15,
+        FilePath = 1L << 16,
+        IgnoreSerialization = 1L << 17,
+        IsNotUndoable = 1L << 18,
+        IsNotifyDependencyChanged = 1L << 19,
+        IsSerializable = 1L << 20,
+        IsViewModel = 1L << 21,
+        Journal = 1L << 22,
+        Journaled = 1L << 23,
+        LazyLoadingValue = 1L << 24,
+        LinkToDirtyFlag = 1L << 25,
+        NotPersistentData = 1L << 26,
+        NotSerializable = 1L << 27,
+        NotifyDataErrorInfoChanged = 1L << 28,
+        NotifyModelChanged = 1L << 29,
+        NotifyUndoRedoStack = 1L << 30,
+        Nullable = 1L << 31,
+        Persistent = 1L << 32,
+        PersistentData = 1L << 33,
+        PropagateEffects = 1L << 34,
+        ReadOnly = 1L << 35,
+        Relevant = 1L << 36,
+        RequiresSerialization = 1L << 37,
+        SaveToXml = 1L << 38,
+        SendOnChanged = 1L << 39,
+        SensitiveToStatusChange = 1L << 40,
+        Serializable = 1L << 41,
+        SerializedAttribute = 1L << 42,
+        SupportUndo = 1L << 43,
+        SuppressTracking = 1L << 44,
+        Transient = 1L << 45,
+        Undoable = 1L << 46,
+        Validate = 1L << 47,
+        ValueImpactCommand = 1L << 48,
+        Default = None
+    }
+}
