@@ -25,7 +25,7 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Core
                 if (!Helper.IsValidXml(document, Const.ConverterListXsdPath))
                 {
                     stream.Close();
-                    throw new Exception(Const.ErrorMessage.InvalidXmlErrorMessage);
+                    throw new System.Exception(Const.ErrorMessage.InvalidXmlErrorMessage);
                 }
 
                 IEnumerable<XElement> elements =
