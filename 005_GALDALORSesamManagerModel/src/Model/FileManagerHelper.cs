@@ -47,7 +47,7 @@ namespace GALDALOR.Sesam.Manager.Model
 
         public static Tuple<string, string> GetAbsoluteDirectoryAndFileName(string root, string path)
         {
-            path = path.Replace('/', '\\');
+            path = path.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
             if (!path.Contains('.'))
             {
                 // path is directory
@@ -55,7 +55,7 @@ namespace GALDALOR.Sesam.Manager.Model
 
                 return new Tuple<string, string>(result, string.Empty);
             }
-            var lastIndex = path.LastIndexOf('\\');
+            var lastIndex = path.LastIndexOf(Path.DirectorySeparatorChar);
             if (lastIndex == -1)
             {
                 return new Tuple<string, string>(root, path);
@@ -63,7 +63,7 @@ namespace GALDALOR.Sesam.Manager.Model
             var directory = path.Substring(0, lastIndex + 1);
             var fileName = lastIndex >= path.Length - 1 ? string.Empty : path.Substring(lastIndex + 1);
             // { A\B\C.com }, { A\B\C D.com }, {E:\C.com}
-            if (path.Contains(".\\"))
+            if (path.Contains("." + Path.DirectorySeparatorChar))
             {
                 // {A\B\.C.com} ==>> {A\B},{.C.com}
                 if (fileName.Contains('.'))

@@ -118,7 +118,7 @@ namespace GALDALOR.Sesam.Manager.Model
 
         public void ExportZip(string zipFileName, Job job, IsCancelledCallback isCancelled)
         {
-            var zipStream = new FileStream(zipFileName, FileMode.OpenOrCreate);
+            var zipStream = new FileStream(zipFileName, FileMode.Create);
             var zipService = ServiceContainer.Current.TryResolve<IArchivingService>();
             zipService.ArchiveDirectory(zipStream, new List<ArchiveFile> { new ArchiveFile(job.Workspace, null) }, isCancelled);
 
@@ -139,7 +139,7 @@ namespace GALDALOR.Sesam.Manager.Model
                 }
             }
 
-            var zipStream = new FileStream(zipFileName, FileMode.OpenOrCreate);
+            var zipStream = new FileStream(zipFileName, FileMode.Create);
             var zipService = ServiceContainer.Current.TryResolve<IArchivingService>();
 
             zipService.Archive(zipStream, filesInfo, isCanceled);
@@ -319,6 +319,31 @@ namespace GALDALOR.Sesam.Manager.Model
                 }
            
             return fromJob;
+        }
+
+        private static void CopyJobContent(string description, string title, Job toJob, Job fromJob)
+        {
+            var undoService = ServiceContainer.Current.Resolve<IUndoRedoService>(toJob.Uid);
+            bool succeed = false;
+            try
+            {
+                undoService.BeginUndoTransaction(new UndoDescription(description, title));
+                CopyJobContent(fromJob, toJob);
+                CopyJobProperty(fromJob, toJob);
+                BindJobVariables(toJob.ScriptingService.BindVariable, toJob);
+                succeed = true;
+            }
+            finally
+            {
+                if (succeed)
+                {
+                    undoService.EndUndoTransaction();
+                }
+                else
+                {
+                    undoService.CancelUndoTransaction();
+                }
+            }
         }
 
         private static void CopyJobContent(Job fromJob, Job toJob)

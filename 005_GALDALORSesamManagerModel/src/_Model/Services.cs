@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using GALDALOR.Sesam.Manager.ScriptConverter.Core;
 using GALDALOR.Sesam.Manager.Model.Activities;
 using System.Reflection;
-using GALDALOR.Sesam.Manager.Model.Values;
 using GALDALOR.Sesam.Manager.Model.Script;
-using GALDALOR.Sesam.Manager.Model.Properties;
-using GALDALOR.Sesam.Manager.Model.Services.Compare;
 using System.Windows;
 using GALDALOR.Commons.ObservableModel;
 using GALDALOR.Commons.ObservableModel.Serialization;
@@ -15,9 +12,7 @@ using GALDALOR.Sesam.Manager.Common;
 using GALDALOR.Sesam.Commons.ExecutionModel;
 using System.Collections;
 using GALDALOR.Commons.ObservableModel.UndoRedo;
-using GALDALOR.Sesam.Manager.Model.Activities.Modification;
 using GALDALOR.Sesam.Manager.Model.Utilities;
-using GALDALOR.Sesam.Manager.Common.Slim;
 using GALDALOR.Commons.ComponentModel;
 
 namespace GALDALOR.Sesam.Manager.Model.Services

@@ -167,7 +167,8 @@ namespace GALDALOR.Commons.ObservableModel
             {
                 return true;
             }
-            var browsable = property.DefaultMetadata.GetAttributes(GetType()).OfType<BrowsableAttribute>().FirstOrDefault();
+            var info = GetType().GetProperties().FirstOrDefault(p => p.Name == property.Name);
+            var browsable = info == null ? null : info.GetCustomAttributes(typeof(BrowsableAttribute), true).OfType<BrowsableAttribute>().FirstOrDefault();
             return browsable == null || browsable.Browsable;
         }
 

@@ -76,7 +76,7 @@ namespace GALDALOR.Sesam.Manager.Model
 
             string cond = GetCond(activity);
 
-            if (activity.StaticEquationSolver == SestraStaticEquationSolver.Multifront)
+            if (activity.StaticEquationSolver == StaticEquationSolver.Multifront)
             {
                 sb.AppendLine(EmptyComCommand);
                 sb.AppendLine(GetSolm("0", "0", cond, "0", "0"));
@@ -352,7 +352,7 @@ namespace GALDALOR.Sesam.Manager.Model
             fileHeader.Append(CreateLeftColumn(5, "COMM", false));
             fileHeader.AppendLine(defaultName);
             string solverUsed = "Supermatrix solver used";
-            if (activity.StaticEquationSolver == SestraStaticEquationSolver.Multifront)
+            if (activity.StaticEquationSolver == StaticEquationSolver.Multifront)
             {
                 solverUsed = "Multifront solver used";
             }

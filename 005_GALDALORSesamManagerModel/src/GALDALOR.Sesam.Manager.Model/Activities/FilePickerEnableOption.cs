@@ -6,7 +6,10 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
     public enum FilePickerEnableOption
     {
         Disable = 0,
-        EnableEdit = 1,
-        EnableAll = EnableEdit + 2 + 4 + 8
+        Text = 1,
+        ClearBtn = 2,
+        BrowseBtn = 4,
+        EditBtn = 8,
+        All = Text + ClearBtn + BrowseBtn + EditBtn
     }
 }

@@ -5,7 +5,6 @@
 using GALDALOR.Commons.ComponentModel;
 using GALDALOR.Commons.ObservableModel;
 using GALDALOR.Sesam.Manager.Common;
-using GALDALOR.Sesam.Manager.Common.Commands;
 using GALDALOR.Sesam.Manager.Model.Utilities;
 using log4net;
 using System;
@@ -100,7 +99,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
                 (owner, s, args) => Activity.ValidateFileExtension(s, new[] { ".xml" }, args),
                 (owner, e) => owner.OnImportFileChanged(),
                 null,
-                (owner, s) => owner.CoerceRelativePathToJobWorkspace(s, true));
+                (owner, s) => CoerceRelativePathToJobWorkspace(owner, s, true));
 
         private static readonly ObservableProperty<bool> IsImportFileEnabledProperty =
             ObservableProperty.Register<GeniEActivity, bool>(
@@ -471,7 +470,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 
         private static void ValidateLengthUnit(GeniEActivity activity, string lengthUnit, ValidationArgs args)
         {
-            if (activity.NoNeedToValidate(LengthUnitProperty, lengthUnit))
+            if (NoNeedToValidate(activity, LengthUnitProperty, lengthUnit))
             {
                 return;
             }
@@ -484,7 +483,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 
         private static void ValidateDatabaseName(GeniEActivity activity, string databaseName, ValidationArgs args)
         {
-            if (activity.NoNeedToValidate(DatabaseNameProperty, databaseName))
+            if (NoNeedToValidate(activity, DatabaseNameProperty, databaseName))
             {
                 return;
             }

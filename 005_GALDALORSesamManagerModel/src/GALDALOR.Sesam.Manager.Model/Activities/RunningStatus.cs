@@ -5,6 +5,8 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
         NotStarted,
         Running,
         Completed,
-        Failed
+        Failed,
+        Finished = Completed,
+        Warning = Failed
     }
 }

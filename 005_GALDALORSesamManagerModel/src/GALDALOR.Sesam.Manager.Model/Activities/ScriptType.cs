@@ -2,7 +2,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 {
     public enum ScriptType
     {
-        Pre,
-        Post
+        PreExecute,
+        PostExecute
     }
 }

@@ -3,6 +3,7 @@ namespace GALDALOR.Sesam.Manager.Model
     public enum DatabaseStatus
     {
         New,
-        Old
+        Old,
+        Updated = Old
     }
 }

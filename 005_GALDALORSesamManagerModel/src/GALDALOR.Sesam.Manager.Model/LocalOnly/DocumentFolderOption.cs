@@ -9,7 +9,13 @@ namespace GALDALOR.Sesam.Manager.Model
         [Description("Use the root workspace folder as additional document folder")]
         SameAsWorkspace,
         [Description("Use the following additional folder")]
-        AdditionalFolder
+        AdditionalFolder,
+        [Description("Use the root workspace folder as additional document folder")]
+        InWorkflowDirectory = SameAsWorkspace,
+        [Description("No additional document folder")]
+        InResultsDirectory = None,
+        [Description("Use the following additional folder")]
+        Customize = AdditionalFolder
     }
 
 }

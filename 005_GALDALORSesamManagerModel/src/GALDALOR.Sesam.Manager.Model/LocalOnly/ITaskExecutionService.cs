@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GALDALOR.BRIX.TaskExecution.ExecutionModel;
-using GALDALOR.BRIX.TaskExecution.TaskProcessing;
 using GALDALOR.Sesam.Manager.Model.Activities;
 
 namespace GALDALOR.Sesam.Manager.Model
@@ -20,12 +19,12 @@ namespace GALDALOR.Sesam.Manager.Model
             set;
         }
 
-        BRIX.TaskExecution.TaskProcessing.Task AddPendingTask<T>(Activity owner, IExecutableTask executableTask, T context, IDictionary<Guid, ActivityExecutionData> executionData, string description = null, Action<T> completedAction = null, Action<Exception> faultedAction = null, Action<BRIX.TaskExecution.TaskProcessing.Task> abortedAction = null, Action<BRIX.TaskExecution.TaskProcessing.Task> progressNotification = null, int priority = 1) where T : class;
+        Task AddPendingTask<T>(Activity owner, IExecutableTask executableTask, T context, IDictionary<Guid, ActivityExecutionData> executionData, string description = null, Action<T> completedAction = null, Action<Exception> faultedAction = null, Action<Task> abortedAction = null, Action<Task> progressNotification = null, int priority = 1) where T : class;
 
-        void ExecuteTask(BRIX.TaskExecution.TaskProcessing.Task task);
+        void ExecuteTask(Task task);
 
         void DeleteTask(Guid taskId);
 
-        IEnumerable<BRIX.TaskExecution.TaskProcessing.Task> GetTasks();
+        IEnumerable<Task> GetTasks();
     }
 }

@@ -7,6 +7,10 @@ namespace GALDALOR.Sesam.Manager.Model
         [Description("Tree View")]
         Simple,
         [Description("Flowchart")]
-        Advanced
+        Advanced,
+        [Description("Tree View")]
+        Tree = Simple,
+        [Description("Flowchart")]
+        Grid = Advanced
     }
 }

@@ -33,6 +33,10 @@ namespace GALDALOR.Sesam.Manager.Model
         Waveship,
         Waloco,
         Sima,
-        Other
+        Other,
+        Activity,
+        CompositeActivity,
+        GeneralActivity,
+        Import
     }
 }

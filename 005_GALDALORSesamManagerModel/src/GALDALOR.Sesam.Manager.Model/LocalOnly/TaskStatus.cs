@@ -17,6 +17,10 @@ namespace GALDALOR.Sesam.Manager.Model
         [Description("Aborted")]
         Aborted,
         [Description("Faulted")]
-        Faulted
+        Faulted,
+        [Description("Pending")]
+        Pending = NotStarted,
+        [Description("Running")]
+        Running = Executing
     }
 }

@@ -9,6 +9,18 @@ namespace GALDALOR.Sesam.Manager.Model
         [Description("DefaultInAVM")]
         DefaultInAVM,
         [Description("LatestInAVM")]
-        LatestInAVM
+        LatestInAVM,
+        [Description("Fixed")]
+        Specific = Common,
+        [Description("DefaultInAVM")]
+        Default = DefaultInAVM,
+        [Description("LatestInAVM")]
+        Latest = LatestInAVM,
+        [Description("Fixed")]
+        Stable = Common,
+        [Description("DefaultInAVM")]
+        Quality = DefaultInAVM,
+        [Description("LatestInAVM")]
+        Development = LatestInAVM
     }
 }

@@ -205,7 +205,7 @@ namespace GALDALOR.Sesam.Manager.Model
             for (int i = 0; i < groupsForRemove.Count(); i++)
             {
                 string[] activitiesOfPath = groupsForRemove[i].Split('\\');
-                Activity searchResult = activitiesOfPath.Aggregate(job, this.FindActivity);
+                Activity searchResult = activitiesOfPath.Aggregate<string, Activity>(job, this.FindActivity);
                 if (searchResult != null)
                 {
                     groupsForRemove.RemoveAt(i--);

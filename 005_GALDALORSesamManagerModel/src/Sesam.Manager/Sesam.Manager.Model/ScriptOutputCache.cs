@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using GALDALOR.Sesam.Manager.Common;
-using GALDALOR.Sesam.Manager.Common.Configuration;
 
 namespace GALDALOR.Sesam.Manager.Model
 {

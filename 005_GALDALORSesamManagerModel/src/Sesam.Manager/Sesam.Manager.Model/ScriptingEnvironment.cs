@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using GALDALOR.Commons.ComponentModel;
 using GALDALOR.Commons.ObservableModel;
 using GALDALOR.Sesam.Manager.Common;
-using GALDALOR.Sesam.Manager.Common.Configuration;
+using GALDALOR.Sesam.Manager.Model.Script;
 using GALDALOR.Sesam.Manager.Model.Activities;
 
 namespace GALDALOR.Sesam.Manager.Model

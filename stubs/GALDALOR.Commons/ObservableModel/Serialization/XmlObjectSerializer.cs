@@ -21,6 +21,8 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
         private const PropertyMetadataOptions Excluded = PropertyMetadataOptions.NotSerializable | PropertyMetadataOptions.IgnoreSerialization |
                                                          PropertyMetadataOptions.Transient | PropertyMetadataOptions.NotPersistentData | PropertyMetadataOptions.IsViewModel;
 
+        private bool _raw;
+
         public XmlObjectSerializer(object settings)
         {
         }
@@ -30,28 +32,35 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
             new XDocument(WriteObject(graph)).Save(writer);
         }
 
+        /// <summary>
+        /// Reads a graph: each object is created, linked to its parent list, then given its values through SetValue while it
+        /// initializes (coercion and change callbacks run, validation and undo do not); OnDeserialized follows for all.
+        /// </summary>
         public object Deserialize(XmlReader reader)
         {
-            var root = XDocument.Load(reader).Root;
-            var created = new List<ObservableObject>();
-            var result = ReadObject(root, typeof(object), created);
-            foreach (var item in created.OfType<ISupportsCustomDeserialization>())
-            {
-                item.OnDeserialized();
-            }
-            return result;
+            return Read(XDocument.Load(reader).Root, false);
         }
 
+        /// <summary>A deep copy that keeps the UniqueIDs and stores the values as they are (no callbacks).</summary>
         internal static object CloneObject(ObservableObject source)
         {
             var serializer = new XmlObjectSerializer(null);
+            return serializer.Read(serializer.WriteObject(source), true);
+        }
+
+        private object Read(XElement root, bool raw)
+        {
+            _raw = raw;
             var created = new List<ObservableObject>();
-            var clone = serializer.ReadObject(serializer.WriteObject(source), typeof(object), created);
-            foreach (var item in created.OfType<ISupportsCustomDeserialization>())
+            var result = ReadObject(root, typeof(object), created, null);
+            if (!raw)
             {
-                item.OnDeserialized();
+                foreach (var item in created.OfType<ISupportsCustomDeserialization>())
+                {
+                    item.OnDeserialized();
+                }
             }
-            return clone;
+            return result;
         }
 
         /// <summary>The properties of an object that are written: registered, backed by a writable CLR property, not excluded by options.</summary>
@@ -149,7 +158,7 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
             return element;
         }
 
-        private object ReadObject(XElement element, Type expectedType, List<ObservableObject> created)
+        private object ReadObject(XElement element, Type expectedType, List<ObservableObject> created, Action<object> attach)
         {
             var type = ObjectFactory.FindType(element.Name.LocalName, expectedType);
             if (type == null)
@@ -162,9 +171,13 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
             }
             var target = (ObservableObject)Activator.CreateInstance(type);
             var custom = target as ISupportsCustomDeserialization;
-            if (custom != null)
+            if (custom != null && !_raw)
             {
                 custom.OnDeserializing();
+            }
+            if (attach != null)
+            {
+                attach(target);
             }
             target.BeginInit();
             using (target.SuspendUndo())
@@ -199,11 +212,19 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
                 var itemType = type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IList<>)).Select(i => i.GetGenericArguments()[0]).First();
                 foreach (var item in element.Elements())
                 {
-                    ((IRelationalList)list).RestoreItem(ReadObject(item, itemType, created));
+                    ReadObject(item, itemType, created, ((IRelationalList)list).RestoreItem);
                 }
                 return;
             }
-            target.StoreValue(property, ReadValue(element, type, created));
+            var value = ReadValue(element, type, created);
+            if (_raw)
+            {
+                target.StoreValue(property, value);
+            }
+            else
+            {
+                target.SetValue(property, value);
+            }
         }
 
         private object ReadValue(XElement element, Type type, List<ObservableObject> created)
@@ -254,7 +275,7 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
                 return list;
             }
             var inner = element.Elements().FirstOrDefault();
-            return inner == null ? null : ReadObject(inner, underlying, created);
+            return inner == null ? null : ReadObject(inner, underlying, created, null);
         }
 
         private object ReadItem(XElement element, Type itemType, List<ObservableObject> created)
@@ -263,7 +284,7 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
             {
                 return null;
             }
-            return element.Name.LocalName == "string" && itemType == typeof(string) ? element.Value : ReadObject(element, itemType, created);
+            return element.Name.LocalName == "string" && itemType == typeof(string) ? element.Value : ReadObject(element, itemType, created, null);
         }
 
         private object ReadPlainObject(XElement element, Type type, List<ObservableObject> created)

@@ -8,7 +8,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using GALDALOR.Commons.ObservableModel;
 using GALDALOR.Sesam.Manager.Common;
-using GALDALOR.Sesam.Manager.Model.Notifications;
 using GALDALOR.Sesam.Manager.Model.Utilities;
 using GALDALOR.Sesam.Manager.Task.Util;
 using log4net;

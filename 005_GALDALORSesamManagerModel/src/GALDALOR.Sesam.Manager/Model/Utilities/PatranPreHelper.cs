@@ -4,7 +4,6 @@ using System.IO;
 using GALDALOR.ApplicationVersionManager.Core;
 using GALDALOR.Commons.ComponentModel;
 using GALDALOR.Sesam.Manager.Common;
-using GALDALOR.Sesam.Manager.Model.Properties;
 
 namespace GALDALOR.Sesam.Manager.Model.Utilities
 {

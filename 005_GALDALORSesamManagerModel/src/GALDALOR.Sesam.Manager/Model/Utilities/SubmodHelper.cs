@@ -199,7 +199,7 @@ namespace GALDALOR.Sesam.Manager.Model.Utilities
                             (int)activity.SuperelementScopeGlobalModel,
                             activity.SuperelementTableGlobalModel.Count);
 
-            if (activity.SuperelementScopeGlobalModel != SuperelementScopeGlobalModel.UseAll)
+            if (activity.SuperelementScopeGlobalModel != SuperelementScopeGlobalModel.All)
             {
                 foreach (string mapPair in activity.SuperelementTableGlobalModel)
                 {

@@ -77,8 +77,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
         public override IExecutableTask CreateExecutableTask(bool hasPrePostAction, System.Collections.Generic.IList<System.Guid> selectedActivities)
         {
             var group = new CompositeExecutableTask();
-            group.NotifyProgress((progress, msg) =>
-                TaskProgressNotified(progress, msg), true);
+            group.NotifyProgress(TaskProgressNotified, true);
 
             SynchronizationContext context = SynchronizationContext.Current;
 

@@ -12,7 +12,6 @@ using GALDALOR.Sesam.Manager.Task;
 using log4net;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using GALDALOR.Sesam.Manager.Common;
-using GALDALOR.Sesam.Manager.Task.Model.Script;
 
 namespace GALDALOR.Sesam.Manager.Model.Activities
 {

@@ -131,7 +131,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 
         protected override string GetCommandLineArgs(bool usePredefined = false)
         {
-            return string.Format("/INTER={0} ", InputMode == InputMode.Normal ? "PICK" : "LINE /BATCH=ON");
+            return string.Format("/INTER={0} ", InputMode == InputMode.Interactive ? "PICK" : "LINE /BATCH=ON");
         }
 
         protected sealed override void SetPropertyStatus()
@@ -139,7 +139,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
             var flag = !string.IsNullOrWhiteSpace(CmdInputFile);
 
             IsInputModeEnabled = false;
-            InputMode = flag ? InputMode.Batch : InputMode.Normal;
+            InputMode = flag ? InputMode.Background : InputMode.Interactive;
 
             // MimosaActivity always use *.SI? files as input, not database files,
             // so do not set IsDatabaseStatusEnabled to false.            

@@ -20,7 +20,6 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
     using GALDALOR.Sesam.Manager.Common;
     using GALDALOR.Sesam.Manager.Model.Script;
     using GALDALOR.Sesam.Manager.Model.Utilities;
-    using GALDALOR.Sesam.Manager.Model.Visitors;
     using log4net;
     using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 

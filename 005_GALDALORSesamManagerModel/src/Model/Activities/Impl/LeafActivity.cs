@@ -94,7 +94,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
                 x => x.PreExecuteScript,
                 defaultValue: String.Empty,
                 options: VisibleProperty,
-                validateValue: ((owner, s, args) => ValidateFileExtension(s, ".js", args)),
+                validateValue: ((owner, s, args) => ValidateFileExtension(s, new[] { ".js" }, args)),
                 coerceValue: ((owner, s) => CoerceRelativePathToJobWorkspace(owner, s)));
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
                 x => x.PostExecuteScript,
                 defaultValue: String.Empty,
                 options: VisibleProperty,
-                validateValue: ((owner, s, args) => ValidateFileExtension(s, ".js", args)),
+                validateValue: ((owner, s, args) => ValidateFileExtension(s, new[] { ".js" }, args)),
                 coerceValue: ((owner, s) => CoerceRelativePathToJobWorkspace(owner, s)));
 
         #endregion
@@ -289,7 +289,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
             // only copy file when not opening job.
             if (!string.IsNullOrWhiteSpace(oldWorkspace) && !job.IsInitializing)
             {
-                IOHelper.CopyFolder(oldWorkspace, newWorkspace);
+                IOHelper.CopyFolder(oldWorkspace, newWorkspace, null, false);
             }
         }
 

@@ -9,9 +9,6 @@ using GALDALOR.BRIX.Explorer.Core;
 using GALDALOR.Commons.ObservableModel;
 using GALDALOR.Sesam.Commons.ExecutionModel;
 using GALDALOR.Sesam.Manager.Common;
-using GALDALOR.Sesam.Manager.Common.ExecutionModel;
-using GALDALOR.Sesam.Manager.Common.Log;
-using GALDALOR.Sesam.Manager.Model.Properties;
 using GALDALOR.Sesam.Manager.Model.Utilities;
 
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;

@@ -81,7 +81,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
             // Inputs are copied only when the result file name does not contain directory separators
             if (!string.IsNullOrWhiteSpace(inputFile) && !inputFile.Contains('/') && !inputFile.Contains('\\'))
             {
-                statements.Add(GenerateCopyStatement(GenerateRepositoryFileName(inputFile), this.CurrentWorkspaceIdentifier, false));
+                statements.Add(GenerateCopyStatement(GenerateRepositoryFileName(inputFile), CurrentWorkspaceIdentifier, false));
             }
 
             return statements;
@@ -195,7 +195,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
             // Outputs are copied only when the output file name does not contain directory separators
             if (!string.IsNullOrWhiteSpace(outputFile) && !outputFile.Contains('/') && !outputFile.Contains('\\'))
             {
-                statements.Add(GenerateCopyStatement(GenerateWorkspaceFileName(outputFile), this.JobRepositoryIdentifier, true));
+                statements.Add(GenerateCopyStatement(GenerateWorkspaceFileName(outputFile), JobRepositoryIdentifier, true));
             }
 
             return statements;

@@ -202,7 +202,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
         {
             base.OnNameChanged(oldName, newName);
 
-            if (this.DatabaseStatus == Manager.DatabaseStatus.NEW)
+            if (this.DatabaseStatus == DatabaseStatus.New)
             {
                 using (SuspendUndo())
                 {

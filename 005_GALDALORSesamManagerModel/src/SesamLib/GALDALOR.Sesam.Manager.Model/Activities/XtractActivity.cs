@@ -491,7 +491,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
         protected override IEnumerable<string> GetCopyInputFilesStatements()
         {
             // if database is fresh, copy primary file as well as R-file.
-            if (string.IsNullOrWhiteSpace(this.CmdInputFile) && this.DatabaseStatus == DatabaseStatus.Fresh)
+            if (string.IsNullOrWhiteSpace(this.CmdInputFile) && this.DatabaseStatus == DatabaseStatus.New)
             {
                 this.DetectPrimaryFile();
 
@@ -507,7 +507,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
                     // Must copy primary file to workspace.
                     var primaryFileCopyStatement = GenerateCopyStatement(
                         GenerateRepositoryFileName(primaryFile.Name),
-                        this.CurrentWorkspaceIdentifier,
+                        CurrentWorkspaceIdentifier,
                         false);
 
                     var copyStatements = new List<string> { primaryFileCopyStatement };
@@ -517,7 +517,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
                     {
                         var rFileCopyStatement = GenerateCopyStatement(
                                 GenerateRepositoryFileName("R#H#" + primaryFile.Extension),
-                                this.CurrentWorkspaceIdentifier,
+                                CurrentWorkspaceIdentifier,
                                 false);
                         copyStatements.Add(rFileCopyStatement);
                     }
@@ -536,7 +536,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 
         protected override void BeforeExecutePreScript()
         {
-            if (DatabaseStatus == DatabaseStatus.Fresh)
+            if (DatabaseStatus == DatabaseStatus.New)
             {
                 XtractHelper.DeleteDatabaseFiles(Workspace);
             }
@@ -569,7 +569,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
         {
             base.OnDatabaseStatusChanged();
 
-            if (this.DatabaseStatus == DatabaseStatus.Fresh)
+            if (this.DatabaseStatus == DatabaseStatus.New)
             {
                 PrimaryFile = string.Empty;
             }

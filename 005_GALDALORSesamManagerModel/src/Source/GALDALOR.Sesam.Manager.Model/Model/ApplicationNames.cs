@@ -37,7 +37,7 @@ namespace GALDALOR.Sesam.Manager.Model
             return noWorkspace.Any(app => string.Compare(app.ToString(), application, StringComparison.OrdinalIgnoreCase) == 0);
         }
 
-        public static bool NeedToUseSpecialWorkspace(Application application, out string workspace)
+        public static bool NeedToUseSpecialWorkspace(Application application, ref string workspace)
         {
             workspace = string.Empty;
             if (string.Equals(application.Name, SesamApplication.Sima.ToString(), StringComparison.OrdinalIgnoreCase))

@@ -9,7 +9,6 @@ using System.Reflection;
 using GALDALOR.BRIX.TaskExecution.ExecutionModel;
 using GALDALOR.Commons.ObservableModel;
 using GALDALOR.Sesam.Commons.ExecutionModel;
-using GALDALOR.Sesam.Manager.Model.Beams;
 using GALDALOR.Sesam.Manager.Model.Utilities;
 using log4net;
 using StringCollection = GALDALOR.Commons.ObservableModel.StringCollection;

@@ -326,6 +326,114 @@ namespace GALDALOR.Sesam.Manager.Model
         #endregion
 
         #region Methods
+        // Copy or move a file, the files of a folder, or the files matching wildcards; relative paths are relative to the job workspace.
+        private void OperateFile(FileAction fileAction, string source, string destination, string minCreationTime
+            , FileFilter fileFilter, FileSearchOption fileSearchOption)
+        {
+            if (string.IsNullOrWhiteSpace(source))
+                throw new InvalidOperationException(FileManagerConstants.SourceFolderEmptyMessage);
+            if (string.IsNullOrWhiteSpace(destination))
+                throw new InvalidOperationException(FileManagerConstants.DestinationFolderEmptyMessage);
+
+            var minTime = FileManagerHelper.ParseDateTime(minCreationTime);
+            var searchOption = (SearchOption)fileSearchOption;
+            var sourcePath = GetDirectoryAndFileName(source);
+            var destPath = GetDirectoryAndFileName(destination);
+            var destFileName = destPath.Item2 == string.Empty ? sourcePath.Item2 : destPath.Item2;
+
+            var sourceFile = Path.Combine(sourcePath.Item1, sourcePath.Item2).TrimEnd(Path.DirectorySeparatorChar);
+            var destFile = Path.Combine(destPath.Item1, destFileName).TrimEnd(Path.DirectorySeparatorChar);
+            if (string.Equals(sourceFile, destFile, StringComparison.OrdinalIgnoreCase))
+                throw new InvalidOperationException(FileManagerConstants.SourceSameWithDestinationMessage);
+
+            if (sourcePath.Item2.IndexOfAny(Wildcards.ToArray()) >= 0)
+            {
+                OperateFileWithWildcards(fileAction, sourcePath.Item1, sourcePath.Item2, destPath.Item1, destFileName, minTime, fileFilter, searchOption);
+                return;
+            }
+
+            if (sourcePath.Item2 != string.Empty)
+            {
+                if (!File.Exists(sourceFile) || IsSelected(new FileInfo(sourceFile), minTime, fileFilter))
+                    Operate(fileAction, sourceFile, destFile);
+                return;
+            }
+
+            if (!Directory.Exists(sourcePath.Item1))
+                throw new InvalidOperationException(string.Format(FileManagerConstants.DirectoryNotFoundMessage, sourcePath.Item1));
+
+            var sourceDir = new DirectoryInfo(sourcePath.Item1);
+            foreach (var fileInfo in sourceDir.EnumerateFiles("*", searchOption).Where(f => IsSelected(f, minTime, fileFilter)).ToList())
+            {
+                Operate(fileAction, fileInfo.FullName, Path.Combine(destPath.Item1, fileInfo.FullName.Substring(sourceDir.FullName.Length).TrimStart(Path.DirectorySeparatorChar)));
+            }
+        }
+
+        // Delete a file, the files (and with AllDirectories the sub folders) of a folder, or the files matching wildcards.
+        private void DeleteFile(string source, string minCreationTime, FileFilter fileFilter, FileSearchOption fileSearchOption)
+        {
+            if (string.IsNullOrWhiteSpace(source))
+                throw new InvalidOperationException(FileManagerConstants.SourceFolderEmptyMessage);
+
+            var minTime = FileManagerHelper.ParseDateTime(minCreationTime);
+            var searchOption = (SearchOption)fileSearchOption;
+            var sourcePath = GetDirectoryAndFileName(source);
+            var fileName = sourcePath.Item2;
+
+            if (fileName != string.Empty && fileName.IndexOfAny(Wildcards.ToArray()) < 0)
+            {
+                var fileInfo = new FileInfo(Path.Combine(sourcePath.Item1, fileName));
+                if (!fileInfo.Exists)
+                    WriteWarning(string.Format(FileManagerConstants.FileNotFoundMessage, fileInfo.FullName), "Delete command");
+                else if (IsSelected(fileInfo, minTime, fileFilter))
+                    IOHelper.DeleteFileInfo(fileInfo);
+                return;
+            }
+
+            if (!Directory.Exists(sourcePath.Item1))
+            {
+                WriteWarning(string.Format(FileManagerConstants.DirectoryNotFoundMessage, sourcePath.Item1), "Delete command");
+                return;
+            }
+
+            var files = fileName == string.Empty
+                ? new DirectoryInfo(sourcePath.Item1).EnumerateFiles("*", searchOption).Where(f => IsSelected(f, minTime, fileFilter))
+                : FileManagerHelper.EnumerateFiles(sourcePath.Item1, Path.GetFileNameWithoutExtension(fileName), Path.GetExtension(fileName), minTime, fileFilter, searchOption);
+            foreach (var fileInfo in files.ToList())
+            {
+                IOHelper.DeleteFileInfo(fileInfo);
+            }
+
+            if (fileName == string.Empty && searchOption == SearchOption.AllDirectories)
+            {
+                foreach (var dir in Directory.GetDirectories(sourcePath.Item1, "*", SearchOption.AllDirectories).OrderByDescending(d => d.Length))
+                {
+                    if (!Directory.EnumerateFileSystemEntries(dir).Any())
+                        IOHelper.DeleteDir(dir);
+                }
+            }
+        }
+
+        // Relative paths are resolved against the job workspace; a path naming an existing folder is a folder even when it holds a dot.
+        private Tuple<string, string> GetDirectoryAndFileName(string path)
+        {
+            var result = FileManagerHelper.GetAbsoluteDirectoryAndFileName(CurrentDirectory, path);
+            var directory = FileManagerHelper.GetAbsolutePath(CurrentDirectory, result.Item1);
+            var full = Path.Combine(directory, result.Item2);
+            return new Tuple<string, string>(Directory.Exists(full) ? full : directory, Directory.Exists(full) ? string.Empty : result.Item2);
+        }
+
+        private static bool IsSelected(FileInfo fileInfo, DateTime minTime, FileFilter fileFilter)
+        {
+            return Math.Max(fileInfo.LastWriteTime.Ticks, fileInfo.CreationTime.Ticks) > minTime.Ticks
+                && (fileFilter != FileFilter.IgnoreTimestampPrefix || !FileManagerHelper.IsFileWithTimestampPrefix(Path.GetFileNameWithoutExtension(fileInfo.Name)));
+        }
+
+        private void WriteWarning(string description, string source)
+        {
+            _messageListCache.WriteMessage(Id, new MessageItem { Type = MessageType.Warning, Description = description, Source = source });
+        }
+
         // Copy or move the files with the wildcards
         // Tasks: find the files which satisfy the provided conditions in the source folder, and get their source file name and destination file name.
         // copy or move the files one by one.

@@ -68,6 +68,8 @@ namespace GALDALOR.Sesam.Manager.Model
 
         public void ToggleRecentJobPinStatus(Guid id)
         {
+            if (_recentJobDict.ContainsKey(id))
+                _recentJobDict[id].IsPinned = !_recentJobDict[id].IsPinned;
             this._eventAggregator.Publish(new RecentJobsChangedMessage());
             this.SaveRecentJobs();
         }
