@@ -25,6 +25,16 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls {
 
 
 
+        public ExportZipViewModel(Job job, string zipFolder, string zipFile) {
+            _zipFolder = zipFolder;
+            _zipFile = zipFile;
+            _filePathToNodeDictionary = new Dictionary<string, FileNodeViewModel>();
+            RootNodes = new ReadOnlyCollection<FileNodeViewModel>(new[] { CreateFileExplorerTree(job) });
+            CheckInputFilesCommand = new DelegateCommand(() => CheckInputFiles(RootNodes, job));
+            ShowAllFilesCommand = new DelegateCommand(ShowAllFiles);
+            BrowseFolderCommand = new DelegateCommand(BrowseFolder);
+        }
+
         public ReadOnlyCollection<FileNodeViewModel> RootNodes { get; private set; }
 
         public IEnumerable<FilePathTuple> GetCheckedFileOrFolders() {

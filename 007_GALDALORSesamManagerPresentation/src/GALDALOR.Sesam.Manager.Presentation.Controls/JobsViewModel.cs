@@ -11,6 +11,8 @@ using GALDALOR.Sesam.Manager.Presentation.Core;
 
 namespace GALDALOR.Sesam.Manager.Presentation.Controls
 {
+    using Task = System.Threading.Tasks.Task;
+
     public sealed class JobsViewModel : DocumentViewModel
     {
         #region Fields
@@ -26,6 +28,23 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         private readonly ObservableRangeCollection<JobItem> _jobItems;
 
         #endregion
+
+        public JobsViewModel(IEventAggregator eventAggregator, IDataContext dataContext, IJobManager jobManager,
+            IMessageBoxService messageBoxService, IOptionsService optionsService)
+            : base(eventAggregator)
+        {
+            _dataContext = dataContext;
+            _jobManager = jobManager;
+            _messageBoxService = messageBoxService;
+            _optionsService = optionsService;
+            _jobItems = new ObservableRangeCollection<JobItem>();
+            _rootDirectory = _optionsService.Retrieve().RootWorkspace ?? string.Empty;
+            Title = "Jobs";
+            DeleteJobCommand = new DelegateCommand(DeleteJob);
+            ExploreJobCommand = new DelegateCommand(ExploreJob);
+            LoadJobsCommand = new DelegateCommand(LoadJobItems);
+            OpenJobCommand = new DelegateCommand(OpenJob);
+        }
 
         #region Commands
         public ICommand DeleteJobCommand { get; private set; }

@@ -5,7 +5,6 @@ using GALDALOR.BRIX.Explorer;
 using GALDALOR.Commons.ComponentModel;
 using GALDALOR.Sesam.Manager.Common;
 using GALDALOR.Sesam.Manager.Presentation.Core;
-using GALDALOR.Sesam.Manager.Presentation.Core.Commands;
 
 
 namespace GALDALOR.Sesam.Manager.Presentation.Controls {

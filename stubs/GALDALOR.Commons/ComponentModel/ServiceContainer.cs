@@ -7,8 +7,7 @@ namespace GALDALOR.Commons.ComponentModel
     {
         Singleton,
         Scoped,
-        PerContainer,
-        Transient
+        PerContainer
     }
 
     public interface IServiceProvider
@@ -32,7 +31,7 @@ namespace GALDALOR.Commons.ComponentModel
 
     public static class ServiceContainer
     {
-        public static IContainerAdapter Current { get; set; }
+        public static IContainerAdapter Current { get; internal set; }
     }
 
     public abstract class ServiceContainerBootstrapper

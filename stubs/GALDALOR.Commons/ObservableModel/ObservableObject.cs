@@ -17,8 +17,10 @@ namespace GALDALOR.Commons.ObservableModel
         private static readonly Dictionary<KeyValuePair<Type, ObservableProperty>, bool> UndoableCache = new Dictionary<KeyValuePair<Type, ObservableProperty>, bool>();
         private Dictionary<ObservableProperty, object> _values = new Dictionary<ObservableProperty, object>();
         private Dictionary<ObservableProperty, object> _committed;
+        private IUndoRedoService _editUndo;
         private Dictionary<ObservableProperty, List<ValidationResult>> _validation = new Dictionary<ObservableProperty, List<ValidationResult>>();
         private int _initCount;
+        private bool _deferredInit;
         private int _suspendCount;
 
         protected ObservableObject()
@@ -35,14 +37,24 @@ namespace GALDALOR.Commons.ObservableModel
             get { return UniqueID; }
         }
 
-        internal Guid LifetimeId
-        {
-            get { return ServiceLifetimeID; }
-        }
-
+        /// <summary>True inside BeginInit/EndInit, and for a root just read from a file until its next EndInit.</summary>
         public bool IsInitializing
         {
-            get { return _initCount > 0; }
+            get { return _initCount > 0 || _deferredInit; }
+        }
+
+        /// <summary>True while this object or one of its relational ancestors initializes: no validation, undo or dirty mark.</summary>
+        internal virtual bool IsTreeInitializing
+        {
+            get { return IsInitializing; }
+        }
+
+        /// <summary>Set while a file is read: the object reaches its services through the root being read.</summary>
+        internal ObservableObject LoadingRoot { get; set; }
+
+        internal void DeferInit()
+        {
+            _deferredInit = true;
         }
 
         internal bool IsUndoSuspended
@@ -72,11 +84,11 @@ namespace GALDALOR.Commons.ObservableModel
         public TValue GetCommittedValue<TValue>(ObservableProperty<TValue> property)
         {
             object value;
-            if (_committed != null && _committed.TryGetValue(property, out value))
+            if (_committed == null)
             {
-                return (TValue)value;
+                return GetValue(property);
             }
-            return GetValue(property);
+            return _committed.TryGetValue(property, out value) ? (TValue)value : (TValue)property.DefaultValueObject;
         }
 
         public void SetValue<TValue>(ObservableProperty<TValue> property, TValue value)
@@ -92,7 +104,7 @@ namespace GALDALOR.Commons.ObservableModel
             {
                 return;
             }
-            if (!IsInitializing)
+            if (!IsTreeInitializing)
             {
                 RunValidation(property, value);
             }
@@ -101,7 +113,7 @@ namespace GALDALOR.Commons.ObservableModel
             OnValueChanged(property, oldValue, value);
         }
 
-        /// <summary>Stores without callbacks; used by undo/redo and the serializer.</summary>
+        /// <summary>Stores without coercion, validation or callbacks (raw copies, cancelled edits, relational lists read from file).</summary>
         internal void StoreValue(ObservableProperty property, object value)
         {
             _values[property] = value;
@@ -115,7 +127,7 @@ namespace GALDALOR.Commons.ObservableModel
 
         private void OnValueChanged(ObservableProperty property, object oldValue, object newValue)
         {
-            if (IsInitializing)
+            if (IsTreeInitializing)
             {
                 return;
             }
@@ -248,7 +260,11 @@ namespace GALDALOR.Commons.ObservableModel
         public T GetService<T>()
         {
             var container = ServiceContainer.Current;
-            return container == null ? default(T) : container.TryResolve<T>(ServiceLifetimeID);
+            if (container == null)
+            {
+                return default(T);
+            }
+            return container.TryResolve<T>(LoadingRoot != null && LoadingRoot != this ? LoadingRoot.ServiceLifetimeID : ServiceLifetimeID);
         }
 
         /// <summary>Stops recording undo for this object and, while it lasts, for its job's undo service.</summary>
@@ -286,25 +302,46 @@ namespace GALDALOR.Commons.ObservableModel
             {
                 _initCount--;
             }
+            if (_initCount == 0)
+            {
+                _deferredInit = false;
+            }
         }
 
         protected void Activate()
         {
         }
 
+        /// <summary>Starts an edit: committed values are kept and the changes form one undo transaction.</summary>
         public void BeginEdit()
         {
-            if (_committed == null)
+            if (_committed != null)
             {
-                _committed = new Dictionary<ObservableProperty, object>(_values);
+                return;
+            }
+            _committed = new Dictionary<ObservableProperty, object>(_values);
+            _editUndo = GetService<IUndoRedoService>();
+            if (_editUndo != null)
+            {
+                _editUndo.BeginUndoTransaction(new UndoDescription(null, "Edit"));
             }
         }
 
         public void EndEdit()
         {
+            if (_committed == null)
+            {
+                return;
+            }
             _committed = null;
+            if (_editUndo != null)
+            {
+                _editUndo.EndUndoTransaction();
+            }
+            _editUndo = null;
         }
 
+        /// <summary>Rolls the edit back: recorded changes through undo, the rest by restoring the committed values.</summary>
         public void CancelEdit()
         {
             if (_committed == null)
@@ -313,6 +350,11 @@ namespace GALDALOR.Commons.ObservableModel
             }
             var committed = _committed;
             _committed = null;
+            if (_editUndo != null)
+            {
+                _editUndo.CancelUndoTransaction();
+            }
+            _editUndo = null;
             foreach (var property in _values.Keys.Union(committed.Keys).ToList())
             {
                 object value;

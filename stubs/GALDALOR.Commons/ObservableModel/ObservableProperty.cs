@@ -54,18 +54,18 @@ namespace GALDALOR.Commons.ObservableModel
 
         public string Name { get; private set; }
         public PropertyMetadata DefaultMetadata { get; private set; }
-        public Type OwnerType { get; private set; }
-        public Type PropertyType { get; private set; }
-        public PropertyMetadataOptions Options { get; private set; }
+        internal Type OwnerType { get; private set; }
+        internal Type PropertyType { get; private set; }
+        internal PropertyMetadataOptions Options { get; private set; }
         internal abstract object DefaultValueObject { get; }
 
-        public bool HasOption(PropertyMetadataOptions option)
+        internal bool HasOption(PropertyMetadataOptions option)
         {
             return (Options & option) != 0;
         }
 
         /// <summary>Every property registered for the type and its bases, base properties first.</summary>
-        public static IList<ObservableProperty> GetProperties(Type type)
+        internal static IList<ObservableProperty> GetProperties(Type type)
         {
             var chain = new List<Type>();
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)

@@ -32,6 +32,15 @@ namespace GALDALOR.Commons.ObservableModel
             return null;
         }
 
+        internal override bool IsTreeInitializing
+        {
+            get
+            {
+                var parent = GetRelationalParent<RelationalObject>();
+                return IsInitializing || (parent != null && parent.IsTreeInitializing);
+            }
+        }
+
         protected virtual void NotifyModelDirty(RelationalObject sourceObject)
         {
             var parent = GetRelationalParent<RelationalObject>();
@@ -69,15 +78,6 @@ namespace GALDALOR.Commons.ObservableModel
 
     public class RelationalList<T> : ObservableCollection<T>, IRelationalList
     {
-        public RelationalList()
-        {
-        }
-
-        public RelationalList(RelationalObject parent)
-        {
-            RelationalParent = parent;
-        }
-
         public RelationalObject RelationalParent { get; internal set; }
 
         RelationalObject IRelationalList.RelationalParent

@@ -50,10 +50,7 @@ namespace GALDALOR.Commons.ObservableModel
 
         public ValidationArgs(ObservableProperty property)
         {
-            Property = property;
         }
-
-        public ObservableProperty Property { get; private set; }
 
         public IEnumerable<ValidationResult> Results
         {

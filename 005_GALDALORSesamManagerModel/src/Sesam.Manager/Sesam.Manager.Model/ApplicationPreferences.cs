@@ -10,7 +10,7 @@ namespace GALDALOR.Sesam.Manager.Model
         {
             DefaultWorkspace = ConfigurationManager.AppSettings["Workspace"];
 
-            var commonApplicationDataPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), @"GALDALOR\SesamManager\");
+            var commonApplicationDataPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "GALDALOR", "SesamManager" + Path.DirectorySeparatorChar);
             IOHelper.EnsureFolderExists(commonApplicationDataPath);
 
             RecentJobsFile = Path.GetFullPath(Path.Combine(commonApplicationDataPath, @"GALDALOR_SesamManager.xml"));

@@ -2,9 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using ActiproSoftware.Windows.Controls.Docking;
 using ActiproSoftware.Windows.Controls.Ribbon;
 using ActiproSoftware.Windows.Controls.Ribbon.Input;
 using GALDALOR.Sesam.Manager.Common;
+using GALDALOR.Sesam.Manager.Presentation.Core;
 
 namespace GALDALOR.Sesam.Manager.Win
 {
@@ -52,6 +54,39 @@ namespace GALDALOR.Sesam.Manager.Win
             if (e.NewValue is ShellViewModel x)
                 x.Attach(DockSite);
         }
+
+        #region Docking
+        private void DockSiteWindowActivated(object sender, DockingWindowEventArgs e)
+        {
+            var viewModel = DataContext as ShellViewModel;
+            var content = e.Window.DataContext as IContentViewModel;
+            if (viewModel != null && content != null)
+            {
+                viewModel.ViewManager.ActiveContent = content;
+            }
+        }
+
+        private void DockSitePrimaryDocumentChanged(object sender, DockingWindowEventArgs e)
+        {
+            var viewModel = DataContext as ShellViewModel;
+            if (viewModel != null)
+            {
+                viewModel.ViewManager.ActiveDocument = e.Window == null ? null : e.Window.DataContext as IDocumentViewModel;
+            }
+        }
+
+        private void DockSiteWindowClosing(object sender, DockingWindowEventArgs e)
+        {
+            // a document closes through the view manager, which asks the document first
+            var viewModel = DataContext as ShellViewModel;
+            var document = e.Window.DataContext as IDocumentViewModel;
+            if (viewModel != null && document != null)
+            {
+                e.Cancel = true;
+                viewModel.ViewManager.CloseDocument(document);
+            }
+        }
+        #endregion Docking
 
         #region Full Window
         private void ToggleFullWindowExecute(object sender, ExecutedRoutedEventArgs e)

@@ -22,6 +22,7 @@ using GALDALOR.Sesam.Manager.Presentation.Controls.Commands;
 using GALDALOR.Sesam.Manager.Presentation.Core;
 using log4net;
 using Microsoft.Win32;
+using InputMode = GALDALOR.Sesam.Manager.Model.InputMode;
 
 namespace GALDALOR.Sesam.Manager.Win
 {

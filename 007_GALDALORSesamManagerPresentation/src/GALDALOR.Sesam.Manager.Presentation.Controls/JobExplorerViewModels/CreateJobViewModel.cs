@@ -19,6 +19,16 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         private string _jobName;
         private string _jobFolder;
 
+        public CreateJobViewModel(IJobManager jobManager, IMessageBoxService messageBoxService, IFolderDialogService folderDialogService,
+            IOptionsService optionsService)
+        {
+            _jobManager = jobManager;
+            _messageBoxService = messageBoxService;
+            _folderDialogService = folderDialogService;
+            _jobFolder = optionsService.Retrieve().RootWorkspace;
+            BrowseCommand = new DelegateCommand(OnBrowse);
+        }
+
         public ICommand BrowseCommand { get; private set; }
 
         public string JobName

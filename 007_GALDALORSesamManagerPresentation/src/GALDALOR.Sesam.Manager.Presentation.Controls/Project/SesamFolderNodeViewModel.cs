@@ -9,6 +9,7 @@ using GALDALOR.Sesam.Manager.Common;
 using GALDALOR.Sesam.Manager.Model;
 using GALDALOR.Sesam.Manager.Model.Activities;
 using System.Windows;
+using GALDALOR.Sesam.Manager.Presentation.Core;
 
 namespace GALDALOR.Sesam.Manager.Presentation.Controls
 {
@@ -20,6 +21,18 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             get { return _children; }
         }
         public Activity NodeActivity { get; private set; }
+
+        public SesamFolderNodeViewModel(string name, string folder, string groupPath, bool excludable, bool isLogical,
+            FileExplorerViewModel fileExplorerViewModel, Activity activity)
+            : base(name, groupPath, excludable, isLogical, fileExplorerViewModel)
+        {
+            _children = new ObservableCollection<SesamFileTreeItemViewModel>();
+            Folder = folder;
+            FullPath = isLogical ? string.Empty : folder;
+            NodeActivity = activity;
+            OpenFolderCommand = new DelegateCommand(OpenFolder, () => Directory.Exists(Folder));
+            DeleteAllCommand = new DelegateCommand(DeleteAll, () => !IsLogical && Directory.Exists(Folder));
+        }
 
         public override bool IsLogical
         {

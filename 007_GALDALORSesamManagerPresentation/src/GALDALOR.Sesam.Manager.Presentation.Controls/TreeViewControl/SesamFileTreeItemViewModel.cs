@@ -60,6 +60,18 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             IconDic.Add(IconFileLogicalMissing,"/GALDALOR.Sesam.Manager.Presentation.Controls;component/Images/logical.missing.png");
         }
 
+        protected SesamFileTreeItemViewModel(string name, string groupPath, bool excludable, bool isLogical, FileExplorerViewModel fileExplorerViewModel)
+        {
+            Name = name;
+            GroupPath = groupPath;
+            Excludable = excludable;
+            _isLogical = isLogical;
+            _isInProject = true;
+            _fileExplorerViewModel = fileExplorerViewModel;
+            IncludeCommand = new DelegateCommand(Include, CanInclude);
+            ExcludeCommand = new DelegateCommand(Exclude, CanExclude);
+        }
+
         public virtual bool IsContainer
         {
             get
@@ -442,6 +454,22 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         }
 
         private string _extension;
+
+        public SesamFileNodeViewModel(string name, string folder, SesamFolderNodeViewModel parent, bool excludable, bool isLogical,
+            FileExplorerViewModel fileExplorerViewModel)
+            : base(name, parent.GroupPath, excludable, isLogical, fileExplorerViewModel)
+        {
+            _dummyChildren = new ObservableCollection<SesamFileTreeItemViewModel>();
+            Folder = folder;
+            FullPath = Path.Combine(folder ?? string.Empty, name);
+            Extension = Path.GetExtension(name).TrimStart('.');
+            Parent = parent;
+            OpenFileCommand = new DelegateCommand(OpenFile);
+            OpenWithNotepadCommand = new DelegateCommand(OpenWithNotepad, CanOpenWithNotepad);
+            ExploreFileCommand = new DelegateCommand(ExploreFile);
+            DeleteLogicalFileCommand = new DelegateCommand(DeleteLogicalFile, () => IsLogical);
+            OpenWithXtractCommand = new DelegateCommand(ViewWithXtract, () => CanViewWithXtract);
+        }
 
         public override string IconPath
         {

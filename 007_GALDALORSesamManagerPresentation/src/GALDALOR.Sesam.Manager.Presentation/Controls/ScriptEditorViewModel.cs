@@ -17,6 +17,21 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         private string _content;
         private bool _isDirty;
 
+        public ScriptEditorViewModel(LeafActivity activity, ScriptType scriptType, IMessageBoxService messageBoxService,
+            ISaveFileDialogService saveFileDialogService)
+        {
+            _activity = activity;
+            _scriptType = scriptType;
+            _messageBoxService = messageBoxService;
+            _saveFileDialogService = saveFileDialogService;
+            _content = !IsDefault && File.Exists(ScriptFilePath)
+                ? File.ReadAllText(ScriptFilePath)
+                : _scriptType == ScriptType.PreExecute ? _activity.GenerateDefaultPreExecuteScript() : _activity.GenerateDefaultPostExecuteScript();
+            CloseCommand = new DelegateCommand(OnClose);
+            ResetCommand = new DelegateCommand(OnReset);
+            SaveCommand = new DelegateCommand(OnSave, () => IsDirty);
+        }
+
         public ICommand CloseCommand { get; private set; }
         public ICommand ResetCommand { get; private set; }
         public ICommand SaveCommand { get; private set; }

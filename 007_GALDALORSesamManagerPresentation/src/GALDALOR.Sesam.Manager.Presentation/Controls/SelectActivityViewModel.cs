@@ -10,6 +10,8 @@ using GALDALOR.Sesam.Manager.Presentation.Core;
 
 namespace GALDALOR.Sesam.Manager.Presentation.Controls
 {
+    using Task = GALDALOR.Sesam.Manager.Model.Task;
+
     public class SelectActivityViewModel : ViewModelBase
     {
         private readonly CompositeActivity _activity;

@@ -13,20 +13,16 @@ using GALDALOR.Commons.Util;
 using GALDALOR.Sesam.Manager.Common;
 using GALDALOR.Sesam.Manager.Model;
 using GALDALOR.Sesam.Manager.Model.Activities;
-using GALDALOR.Sesam.Manager.Model.Properties;
 using GALDALOR.Sesam.Manager.Model.Utilities;
 using GALDALOR.Sesam.Manager.Presentation.Core;
 using System.Collections.Generic;
 using GALDALOR.BRIX.Explorer;
 using System.Windows.Controls;
-using Telerik.Windows.Controls.GridView;
-using GALDALOR.Sesam.Manager.Model.Activities.GeniE;
-using GALDALOR.Sesam.Manager.Presentation.Controls.Views.Genie;
-using Telerik.Windows;
 using System.Windows;
 using GALDALOR.ApplicationVersionManager.Core;
 using TreeView = System.Windows.Controls.TreeView;
 using TreeViewItem = System.Windows.Controls.TreeViewItem;
+using InputMode = GALDALOR.Sesam.Manager.Model.InputMode;
 
 namespace GALDALOR.Sesam.Manager.Presentation.Controls
 {
@@ -334,7 +330,16 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             }
         }
 
-     
+        private DeleteDialogResult ShowDeleteActivityDialog(string title, string activityName, bool isWorkspaceOutside, string[] sharedActivityNames)
+        {
+            var viewModel = new DeleteActivityViewModel(title, activityName, isWorkspaceOutside, sharedActivityNames);
+            if (!_modalDialogs.ShowDialog(title, viewModel, new DeleteActivityView()))
+            {
+                return DeleteDialogResult.None;
+            }
+
+            return viewModel.DeleteFolder ? DeleteDialogResult.DeleteActivityAndFolder : DeleteDialogResult.DeleteActivityOnly;
+        }
 
         public bool CanDelete()
         {

@@ -12,6 +12,25 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         private readonly IApplicationPreferences _applicationPreferences;
         private readonly IMessageBoxService _messageBoxService;
 
+        public StartPageViewModel(IEventAggregator eventAggregator, IApplicationPreferences applicationPreferences, IMessageBoxService messageBoxService)
+            : base(eventAggregator)
+        {
+            _applicationPreferences = applicationPreferences;
+            _messageBoxService = messageBoxService;
+            Title = "Start Page";
+            Version = VersionHelper.GetSesamStyleVersionNumber();
+            OpenDownloadsAndUpdatesCommand = new DelegateCommand(OpenDownloads);
+            OpenEventsCommand = new DelegateCommand(OpenEvents);
+            OpenMagazineCommand = new DelegateCommand(OpenMagazine);
+            OpenSoftwareSupportCommand = new DelegateCommand(OpenSupport);
+            OpenFloaterCommand = new DelegateCommand(OpenFloater);
+            OpenIntroductionCommand = new DelegateCommand(OpenIntroduction);
+            OpenSemiExampleCommand = new DelegateCommand(OpenSemiExample);
+            OpenTemplateCommand = new DelegateCommand(OpenTemplate);
+            OpenBuildPileSoilTemplateCommand = new DelegateCommand(OpenBuildPileSoilTemplate);
+            OpenSimpleJacketAnalysisCommand = new DelegateCommand(OpenSimpleJacketAnalysis);
+        }
+
         public override string Uid
         {
             get { return "startPage"; }

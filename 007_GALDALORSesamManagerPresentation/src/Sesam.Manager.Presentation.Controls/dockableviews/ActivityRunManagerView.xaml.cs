@@ -12,6 +12,8 @@ using GALDALOR.Sesam.Manager.Model.Activities;
 
 namespace GALDALOR.Sesam.Manager.Presentation.Controls
 {
+    using Task = GALDALOR.Sesam.Manager.Model.Task;
+
     /// <summary>
     /// Interaction logic for ActivityRunManagerView.xaml
     /// </summary>

@@ -7,7 +7,6 @@ namespace GALDALOR.Brix.Units
 {
     public interface IUnitSystem
     {
-        string Name { get; }
     }
 
     public class Quantity

@@ -20,30 +20,28 @@ namespace GALDALOR.Commons.ComponentModel.Autofac
             _registered.Add(typeof(IContainerAdapter));
         }
 
+        /// <summary>Registers TTo as TFrom unless TFrom is known already; after the first resolve the container is updated.</summary>
         public void RegisterTypeIfMissing<TFrom, TTo>(ServiceLifetimeOption lifetime) where TTo : TFrom
         {
             lock (_lock)
             {
-                if (_container != null)
-                {
-                    throw new InvalidOperationException("Services must be registered before the first resolve.");
-                }
                 if (!_registered.Add(typeof(TFrom)))
                 {
                     return;
                 }
-                var registration = _builder.RegisterType<TTo>().As<TFrom>();
-                switch (lifetime)
+                var builder = _container == null ? _builder : new ContainerBuilder();
+                var registration = builder.RegisterType<TTo>().As<TFrom>();
+                if (lifetime == ServiceLifetimeOption.Singleton)
                 {
-                    case ServiceLifetimeOption.Singleton:
-                        registration.SingleInstance();
-                        break;
-                    case ServiceLifetimeOption.Transient:
-                        registration.InstancePerDependency();
-                        break;
-                    default:
-                        registration.InstancePerLifetimeScope();
-                        break;
+                    registration.SingleInstance();
+                }
+                else
+                {
+                    registration.InstancePerLifetimeScope();
+                }
+                if (_container != null)
+                {
+                    builder.Update(_container);
                 }
             }
         }

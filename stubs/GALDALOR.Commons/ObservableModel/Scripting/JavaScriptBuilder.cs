@@ -40,7 +40,7 @@ namespace GALDALOR.Commons.ObservableModel.Scripting
         }
 
         /// <summary>The variable a model object is known by in script: "this" for the root (the job), else its scriptable name.</summary>
-        public virtual string GetVariableName(object instance)
+        internal string GetVariableName(object instance)
         {
             var engine = _scriptingService as JavaScriptEngine;
             if (engine != null && engine.IsThis(instance))
@@ -56,7 +56,7 @@ namespace GALDALOR.Commons.ObservableModel.Scripting
             return scriptable == null || string.IsNullOrEmpty(scriptable.ScriptableName) ? null : scriptable.ScriptableName;
         }
 
-        public string BuildPropertySetterStatement(object instance, ObservableProperty property, object value)
+        internal string BuildPropertySetterStatement(object instance, ObservableProperty property, object value)
         {
             var name = GetVariableName(instance);
             if (name == null || !CanBuildLiteral(value))
@@ -103,7 +103,7 @@ namespace GALDALOR.Commons.ObservableModel.Scripting
             return Expression.Lambda<Func<object>>(Expression.Convert(expression, typeof(object))).Compile()();
         }
 
-        public bool CanBuildLiteral(object value)
+        internal bool CanBuildLiteral(object value)
         {
             if (value == null || value is string || value is bool || value is Enum || value is Guid || value is DateTime || value is IScriptableObject)
             {
@@ -113,7 +113,7 @@ namespace GALDALOR.Commons.ObservableModel.Scripting
             return type.IsPrimitive || value is decimal || GetTemplate(type) != null;
         }
 
-        public virtual string BuildLiteral(object value)
+        internal string BuildLiteral(object value)
         {
             if (value == null)
             {
@@ -172,7 +172,7 @@ namespace GALDALOR.Commons.ObservableModel.Scripting
             }
         }
 
-        public static string Escape(string text)
+        internal static string Escape(string text)
         {
             return text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
         }

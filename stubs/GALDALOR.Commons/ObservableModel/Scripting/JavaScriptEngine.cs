@@ -59,7 +59,10 @@ namespace GALDALOR.Commons.ObservableModel.Scripting
             _variables.Remove(name);
             if (_engine != null)
             {
-                _engine.Global.Delete(name);
+                if (!_engine.Global.Delete(name))
+                {
+                    _engine.SetValue(name, JsValue.Undefined);
+                }
             }
         }
 
@@ -263,7 +266,7 @@ namespace GALDALOR.Commons.ObservableModel.Scripting
                     }
                     sb.Append(word == "this" && !precededByDot ? ThisName : word);
                     i = j;
-                    statementStart = false;
+                    statementStart = statementStart && word == "var";
                     continue;
                 }
                 if (c == '(' || c == '[' || c == '{')

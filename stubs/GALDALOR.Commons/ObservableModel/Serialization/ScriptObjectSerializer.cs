@@ -75,6 +75,11 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
 
         private IEnumerable<string> BuildSetters(string name, ObservableProperty property, object value)
         {
+            var array = value as string[];
+            if (array != null)
+            {
+                return new[] { string.Format("{0}.{1} = [{2}];", name, property.Name, string.Join(", ", array.Select(_builder.BuildLiteral))) };
+            }
             var strings = value as IEnumerable<string>;
             if (strings != null && !(value is string))
             {

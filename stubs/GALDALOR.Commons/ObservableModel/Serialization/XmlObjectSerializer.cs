@@ -17,11 +17,12 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
     /// </summary>
     public class XmlObjectSerializer
     {
-        public static readonly XNamespace Namespace = "http://www.galdalor.com/2010/ObservableModel";
+        private static readonly XNamespace Namespace = "http://www.galdalor.com/2010/ObservableModel";
         private const PropertyMetadataOptions Excluded = PropertyMetadataOptions.NotSerializable | PropertyMetadataOptions.IgnoreSerialization |
                                                          PropertyMetadataOptions.Transient | PropertyMetadataOptions.NotPersistentData | PropertyMetadataOptions.IsViewModel;
 
         private bool _raw;
+        private ObservableObject _loadingRoot;
 
         public XmlObjectSerializer(object settings)
         {
@@ -51,20 +52,30 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
         private object Read(XElement root, bool raw)
         {
             _raw = raw;
+            _loadingRoot = null;
             var created = new List<ObservableObject>();
             var result = ReadObject(root, typeof(object), created, null);
+            foreach (var item in created)
+            {
+                item.LoadingRoot = null;
+            }
             if (!raw)
             {
                 foreach (var item in created.OfType<ISupportsCustomDeserialization>())
                 {
                     item.OnDeserialized();
                 }
+                var observable = result as ObservableObject;
+                if (observable != null)
+                {
+                    observable.DeferInit();
+                }
             }
             return result;
         }
 
         /// <summary>The properties of an object that are written: registered, backed by a writable CLR property, not excluded by options.</summary>
-        public static IEnumerable<ObservableProperty> GetSerializableProperties(Type type)
+        internal static IEnumerable<ObservableProperty> GetSerializableProperties(Type type)
         {
             var clrProperties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
             return ObservableProperty.GetProperties(type).Where(p => (p.Options & Excluded) == 0 && !IsStateFlag(p) &&
@@ -171,33 +182,31 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
             }
             var target = (ObservableObject)Activator.CreateInstance(type);
             var custom = target as ISupportsCustomDeserialization;
+            var uid = element.Element(Namespace + "UniqueID");
+            if (uid != null)
+            {
+                target.UniqueID = XmlConvert.ToGuid(uid.Value);
+            }
+            target.LoadingRoot = _loadingRoot = _loadingRoot ?? target;
             if (custom != null && !_raw)
             {
                 custom.OnDeserializing();
             }
+            target.BeginInit();
+            var properties = ObservableProperty.GetProperties(type);
+            foreach (var child in element.Elements())
+            {
+                var property = properties.FirstOrDefault(p => p.Name == child.Name.LocalName);
+                if (property != null)
+                {
+                    ReadProperty(target, property, child, created);
+                }
+            }
+            target.EndInit();
             if (attach != null)
             {
                 attach(target);
             }
-            target.BeginInit();
-            using (target.SuspendUndo())
-            {
-                var uid = element.Element(Namespace + "UniqueID");
-                if (uid != null)
-                {
-                    target.UniqueID = XmlConvert.ToGuid(uid.Value);
-                }
-                var properties = ObservableProperty.GetProperties(type);
-                foreach (var child in element.Elements())
-                {
-                    var property = properties.FirstOrDefault(p => p.Name == child.Name.LocalName);
-                    if (property != null)
-                    {
-                        ReadProperty(target, property, child, created);
-                    }
-                }
-            }
-            target.EndInit();
             created.Add(target);
             return target;
         }

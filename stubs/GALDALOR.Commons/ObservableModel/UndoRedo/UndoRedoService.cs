@@ -108,7 +108,7 @@ namespace GALDALOR.Commons.ObservableModel.UndoRedo
             _scriptBuilder = scriptBuilder;
         }
 
-        public bool IsSuspended
+        internal bool IsSuspended
         {
             get { return _suspendCount > 0; }
         }
@@ -281,7 +281,7 @@ namespace GALDALOR.Commons.ObservableModel.UndoRedo
         internal static void RecordListChange<T>(RelationalList<T> list, int index, T item, bool inserted)
         {
             var parent = list.RelationalParent;
-            if (parent == null || parent.IsInitializing || parent.IsUndoSuspended)
+            if (parent == null || parent.IsTreeInitializing || parent.IsUndoSuspended)
             {
                 return;
             }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Input;
+using GALDALOR.BRIX.Explorer;
 using GALDALOR.Commons.ComponentModel;
 using GALDALOR.Sesam.Manager.Common;
 using GALDALOR.Sesam.Manager.Presentation.Core;
@@ -68,6 +69,25 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             if (openFileDialog.ShowDialog().GetValueOrDefault())
             {
                 Path = openFileDialog.FileName;
+            }
+        }
+
+        private void OnFindBtnClicked(object sender, RoutedEventArgs e)
+        {
+            // Lets the user pick one of the installed applications (AvmFinderView) and takes its program file.
+            var viewModel = new AvmFinderViewModel(ServiceContainer.Current.Resolve<ISesamApplicationService>(), ProgramPathTextBox.Text);
+            _isFindViewOpened = true;
+            try
+            {
+                var modalDialogs = ServiceContainer.Current.Resolve<IModalDialogs>();
+                if (modalDialogs.ShowDialog("Find Program", viewModel, new AvmFinderView()) && viewModel.SelectedApplication != null)
+                {
+                    Path = viewModel.SelectedApplication.ExeFilePath;
+                }
+            }
+            finally
+            {
+                _isFindViewOpened = false;
             }
         }
 

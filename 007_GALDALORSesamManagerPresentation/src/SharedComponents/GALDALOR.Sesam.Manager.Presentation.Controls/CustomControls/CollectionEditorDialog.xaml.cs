@@ -7,6 +7,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
     using GALDALOR.Commons.ComponentModel;
     using GALDALOR.Sesam.Manager.Common;
     using GALDALOR.Sesam.Manager.Model.Misc;
+    using GALDALOR.Sesam.Manager.Presentation.Core;
 
     public partial class CollectionEditorDialog : Window
     {
@@ -15,6 +16,19 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         private readonly ObservableCollection<GlobalSuperelementScopeItem> _items;
 
         #endregion
+
+        public CollectionEditorDialog(System.Collections.Generic.IEnumerable<GlobalSuperelementScopeItem> items)
+        {
+            _items = new ObservableCollection<GlobalSuperelementScopeItem>(items);
+            AddCommand = new DelegateCommand(Add, CanAdd);
+            RemoveCommand = new DelegateCommand(Remove, CanRemove);
+            RemoveAllCommand = new DelegateCommand(RemoveAll, CanRemoveAll);
+            MoveUpCommand = new DelegateCommand(MoveUp, CanMoveUp);
+            MoveDownCommand = new DelegateCommand(MoveDown, CanMoveDown);
+            OKCommand = new DelegateCommand(OnOK);
+            CancelCommand = new DelegateCommand(OnCancel);
+            InitializeComponent();
+        }
 
         #region Public Dependency Properties
 

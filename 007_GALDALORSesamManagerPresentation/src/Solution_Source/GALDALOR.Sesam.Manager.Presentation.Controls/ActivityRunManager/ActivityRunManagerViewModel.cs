@@ -9,6 +9,8 @@ using GALDALOR.Sesam.Manager.Presentation.Core;
 
 namespace GALDALOR.Sesam.Manager.Presentation.Controls
 {
+    using Task = GALDALOR.Sesam.Manager.Model.Task;
+
     public sealed class ActivityRunManagerViewModel : ToolViewModel
     {
         private readonly IEventAggregator _eventAggregator;

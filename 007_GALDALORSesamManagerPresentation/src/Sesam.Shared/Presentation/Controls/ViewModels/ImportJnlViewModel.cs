@@ -23,6 +23,22 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 
 		private readonly string _defaultLocation;
 
+		public ImportJnlViewModel(IOpenFileDialogService openFileDialog, ISaveFileDialogService saveFileDialog, IRecentFileManager recentFileManager,
+			IJobManager jobManager, IScriptConvertService scriptConvert, IMessageBoxService msgBox, IOptionsService optionsService)
+		{
+			_openFileDialog = openFileDialog;
+			_saveFileDialog = saveFileDialog;
+			_recentFileManager = recentFileManager;
+			_jobManager = jobManager;
+			_scriptConvert = scriptConvert;
+			_msgBox = msgBox;
+			_defaultLocation = optionsService.Retrieve().RootWorkspace;
+			BrowseCommand = new DelegateCommand(OnBrowse);
+			TranslateCommand = new DelegateCommand(OnTranslate, CanTranslate);
+			SaveCommand = new DelegateCommand(OnSave, CanSave);
+			IncludeStatusChangedCommand = new DelegateCommand(OnIncludeStatusChanged);
+		}
+
 		#region --- Observable Properties ---
 
 		private string _sourceFile;

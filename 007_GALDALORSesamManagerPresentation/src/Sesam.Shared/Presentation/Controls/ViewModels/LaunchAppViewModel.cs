@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Input;
 using GALDALOR.Sesam.Manager.Common;
 using GALDALOR.Sesam.Manager.Model;
+using GALDALOR.Sesam.Manager.Presentation.Core;
 
 namespace GALDALOR.Sesam.Manager.Presentation.Controls
 {
@@ -26,6 +27,15 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 
 		private readonly IFolderDialogService _folderDialogService;
 		private readonly IMessageBoxService _messageBoxService;
+
+		public LaunchAppViewModel(IOptionsService optionsService, IFolderDialogService folderDialogService, IMessageBoxService messageBoxService)
+		{
+			_optionsService = optionsService;
+			_folderDialogService = folderDialogService;
+			_messageBoxService = messageBoxService;
+			_workingDirectory = _optionsService.Retrieve().RootWorkspace;
+			BrowseCommand = new DelegateCommand(Browse);
+		}
 
 		private void Browse()
 		{

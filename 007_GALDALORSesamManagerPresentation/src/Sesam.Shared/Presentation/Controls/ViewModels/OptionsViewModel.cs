@@ -17,6 +17,30 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 		private readonly IFolderDialogService _folderDialogService;
 		private readonly IMessageBoxService _messageBoxService;
 
+		public OptionsViewModel(IOptionsService optionsService, IFolderDialogService folderDialogService, IMessageBoxService messageBoxService)
+		{
+			_optionsService = optionsService;
+			_folderDialogService = folderDialogService;
+			_messageBoxService = messageBoxService;
+			_options = _optionsService.Retrieve();
+			RootWorkspaceBrowseCommand = new DelegateCommand(OnBrowseRootWorkspace);
+			DocumentFolderBrowseCommand = new DelegateCommand(OnBrowseDocumentFolder);
+			OKCommand = new DelegateCommand(OnOK, CanOK);
+			CancelCommand = new DelegateCommand(OnCancel);
+			_rootWorkspace = _options.RootWorkspace;
+			_documentFolder = _options.DocumentFolder;
+			_documentFolderType = _options.DocumentFolderType;
+			_loggingCommands = _options.LoggingCommands;
+			_jobViewStyle = _options.JobViewStyle;
+			_useRelativePath = _options.UseRelativePath;
+			_useLocalCmdFile = _options.UseLocalCmdFile;
+			_showRecentJobsCount = _options.ShowRecentJobsCount;
+			_force = _options.Force;
+			_temperature = _options.Temperature;
+			_length = _options.Length;
+			_defaultProgramVersion = _options.DefaultProgramVersion;
+		}
+
 		#region --- Commands ---
 		public DelegateCommand RootWorkspaceBrowseCommand { get; private set; }
 		public DelegateCommand DocumentFolderBrowseCommand { get; private set; }
@@ -92,7 +116,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 				if (SetValue(ref _documentFolderType, value, () => DocumentFolderType))
 				{
 					OKCommand.RaiseCanExecuteChanged();
-					OnPropertyChanged("IsDocumentFolderTextEnable");
+					RaisePropertyChanged("IsDocumentFolderTextEnable");
 				}
 			}
 		}

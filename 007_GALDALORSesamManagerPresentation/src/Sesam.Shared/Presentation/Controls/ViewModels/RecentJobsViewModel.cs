@@ -18,6 +18,23 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 		private readonly IRecentJobsProvider _recentJobsProvider;
 		private readonly IDataContext _dataContext;
 
+		public RecentJobsViewModel(IMessageBoxService messageBoxService, IJobManager jobManager, IEventAggregator eventAggregator,
+			IRecentJobsProvider recentJobsProvider, IDataContext dataContext)
+		{
+			_messageBoxService = messageBoxService;
+			_jobManager = jobManager;
+			_eventAggregator = eventAggregator;
+			_recentJobsProvider = recentJobsProvider;
+			_dataContext = dataContext;
+			_recentJobItems = new ObservableRangeCollection<RecentJobItem>(_recentJobsProvider.FindRecentJobs());
+			_recentJobItems.CollectionChanged += RecentJobItemsCollectionChanged;
+			PinJobCommand = new DelegateCommand<Guid>(PinRecentJob, CanPinRecentJob);
+			OpenJobCommand = new DelegateCommand<string>(OpenRecentJob, CanOpenRecentJob);
+			DeleteJobCommand = new DelegateCommand<Guid>(DeleteRecentJob, CanDeleteJob);
+			RemoveFromRecentJobsCommand = new DelegateCommand<Guid>(RemoveFromRecentJobs);
+			_eventAggregator.Subscribe<RecentJobsChangedMessage>(HandleRecentJobsChanged);
+		}
+
 		#region --- Commands ---
 
 		public ICommand PinJobCommand { get; private set; }

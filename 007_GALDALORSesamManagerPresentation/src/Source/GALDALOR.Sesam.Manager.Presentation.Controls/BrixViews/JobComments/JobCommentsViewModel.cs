@@ -26,6 +26,22 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         private bool _isEditing;
         private bool _editable;
 
+        public JobCommentsViewModel(IEventAggregator eventAggregator, IModalDialogs modalDialogs, IJobCommentCache jobCommentCache)
+        {
+            _eventAggregator = eventAggregator;
+            _modalDialogs = modalDialogs;
+            _jobCommentCache = jobCommentCache;
+            Title = "Job Comments";
+            EditCommand = new DelegateCommand(Edit, () => Editable && !IsEditing);
+            SubmitCommand = new DelegateCommand(Submit, () => IsEditing);
+            CancelCommand = new DelegateCommand(Cancel, () => IsEditing);
+            if (_eventAggregator != null)
+            {
+                _eventAggregator.Subscribe<CurrentJobChangedMessage>(HandleCurrentJobChanged);
+                _eventAggregator.Subscribe<JobCommentsChangedMessage>(HandleJobCommentsChanged);
+            }
+        }
+
         public override string Uid {
             get {
                 return "jobComments";

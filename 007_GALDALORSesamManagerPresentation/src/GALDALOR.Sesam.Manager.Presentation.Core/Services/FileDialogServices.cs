@@ -1,0 +1,81 @@
+using GALDALOR.Sesam.Manager.Common;
+using Microsoft.Win32;
+
+namespace GALDALOR.Sesam.Manager.Presentation.Core
+{
+    public class OpenFileDialogService : IOpenFileDialogService
+    {
+        private readonly OpenFileDialog _dialog = new OpenFileDialog();
+
+        public string DefaultExtension { set { _dialog.DefaultExt = value; } }
+
+        public string FileName
+        {
+            get { return _dialog.FileName; }
+            set { _dialog.FileName = value; }
+        }
+
+        public string[] FileNames
+        {
+            get { return _dialog.FileNames; }
+            set { _dialog.FileName = value == null || value.Length == 0 ? string.Empty : value[0]; }
+        }
+
+        public string Filter { set { _dialog.Filter = value; } }
+
+        public string InitialDirectory
+        {
+            get { return _dialog.InitialDirectory; }
+            set { _dialog.InitialDirectory = value; }
+        }
+
+        public string Title
+        {
+            get { return _dialog.Title; }
+            set { _dialog.Title = value; }
+        }
+
+        public bool Multiselect
+        {
+            get { return _dialog.Multiselect; }
+            set { _dialog.Multiselect = value; }
+        }
+
+        public bool? ShowDialog()
+        {
+            return UiThread.Invoke(() => _dialog.ShowDialog(UiThread.MainWindow));
+        }
+    }
+
+    public class SaveFileDialogService : ISaveFileDialogService
+    {
+        private readonly SaveFileDialog _dialog = new SaveFileDialog();
+
+        public string DefaultExtension { set { _dialog.DefaultExt = value; } }
+
+        public string FileName
+        {
+            get { return _dialog.FileName; }
+            set { _dialog.FileName = value; }
+        }
+
+        public string Filter { set { _dialog.Filter = value; } }
+
+        public string InitialDirectory
+        {
+            get { return _dialog.InitialDirectory; }
+            set { _dialog.InitialDirectory = value; }
+        }
+
+        public string Title
+        {
+            get { return _dialog.Title; }
+            set { _dialog.Title = value; }
+        }
+
+        public bool? ShowDialog()
+        {
+            return UiThread.Invoke(() => _dialog.ShowDialog(UiThread.MainWindow));
+        }
+    }
+}
