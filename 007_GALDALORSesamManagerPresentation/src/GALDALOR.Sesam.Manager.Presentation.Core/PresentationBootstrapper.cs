@@ -23,9 +23,9 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
             Container.RegisterTypeIfMissing<IRecentFilesDataContext, XmlRecentFilesDataContext>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IRecentFileManager, RecentFileManager>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IMessageBoxService, MessageBoxService>(ServiceLifetimeOption.Singleton);
-            Container.RegisterTypeIfMissing<IOpenFileDialogService, OpenFileDialogService>(ServiceLifetimeOption.Transient);
-            Container.RegisterTypeIfMissing<ISaveFileDialogService, SaveFileDialogService>(ServiceLifetimeOption.Transient);
-            Container.RegisterTypeIfMissing<IFolderDialogService, FolderDialogService>(ServiceLifetimeOption.Transient);
+            Container.RegisterTypeIfMissing<IOpenFileDialogService, OpenFileDialogService>(ServiceLifetimeOption.Singleton);
+            Container.RegisterTypeIfMissing<ISaveFileDialogService, SaveFileDialogService>(ServiceLifetimeOption.Singleton);
+            Container.RegisterTypeIfMissing<IFolderDialogService, FolderDialogService>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IOverwriteFileDialogService, OverwriteFileDialogService>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IDispatcherService, DispatcherService>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IProgressBarService, ProgressBarService>(ServiceLifetimeOption.Singleton);
