@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 
@@ -69,11 +70,13 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
         /// <returns></returns>
         private object CreateViewInternal(ViewModelBase viewModel)
         {
-            string viewId = viewModel.GetType().AssemblyQualifiedName;
+            // the view is XxxView beside XxxViewModel: in its namespace, else elsewhere in its assembly (e.g. ViewModels -> Views)
+            Type viewModelType = viewModel.GetType();
+            string viewName = viewModelType.Name.Replace("Model", string.Empty);
+            string viewId = viewModelType.Namespace + "." + viewName;
             if (!string.IsNullOrEmpty(viewId))
             {
-                viewId = viewId.Replace("Model", string.Empty);
-                var viewType = Type.GetType(viewId);
+                var viewType = viewModelType.Assembly.GetType(viewId) ?? viewModelType.Assembly.GetTypes().FirstOrDefault(x => x.Name == viewName);
                 if (viewType == null)
                 {
                     throw new InvalidOperationException(string.Format("Cannot locate view :{0}", viewId));

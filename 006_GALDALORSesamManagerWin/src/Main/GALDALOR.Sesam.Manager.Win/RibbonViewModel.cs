@@ -644,6 +644,37 @@ namespace GALDALOR.Sesam.Manager.Win
             }
         }
 
+        private void ExportZipCustomized()
+        {
+            Job job = _jobManager.CurrentJob;
+            if (job == null || this.ShowIfHasErrorOrWarning(job, ExportZipTitle))
+            {
+                return;
+            }
+
+            if (job.IsDirty)
+            {
+                try
+                {
+                    _jobManager.SaveJob(job);
+                }
+                catch (Exception ex)
+                {
+                    _messageBoxService.Show(ex.Message, ExportZipTitle, MessageBoxButtons.Ok, MessageBoxIcon.Error);
+                    return;
+                }
+            }
+
+            // Choose the files, the zip file and the options; OK zips them and closes the dialog when it succeeded
+            string zipFolder = _recentFileManager.GetMostRecentDirectoryOrDefault(RecentFileTags.ExportZip, _optionsService.Retrieve().RootWorkspace);
+            var model = new ExportZipViewModel(job, zipFolder, job.Name + ".zip");
+            _modalDialogs.ShowDialog(
+                ExportZipTitle,
+                model,
+                new ExportZipView(),
+                () => this.ZipFiles(model.ZipFilePath, job, model.GetCheckedFileOrFolders(), model.IsMakeCmdInputFileLocalCopy, model.IsSetProgramVersionToDefault, model.IsSetInputModeToBackground));
+        }
+
         private bool ConfirmFileOverwrite(string fullPath)
         {
             DialogResult dialogResult = _messageBoxService.Show(string.Format("{0} already exists. \r\nDo you want to replace it?", fullPath), ExportZipTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -1059,6 +1090,13 @@ namespace GALDALOR.Sesam.Manager.Win
             }
         }
 
+        private void TranslateJnl()
+        {
+            // Translates a JNL file to JavaScript (IScriptConvertService) and saves the script as a .js file
+            var model = _viewModelFactory.CreateViewModel<ImportJnlViewModel>();
+            _modalDialogs.ShowDialog("Translate JNL", model, new ImportJnlView());
+        }
+
         private void SyncAvm()
         {
             try
@@ -1096,6 +1134,42 @@ namespace GALDALOR.Sesam.Manager.Win
         {
             return (_jobManager.CurrentActivity as GeneralActivity) != null;
         }
+
+        private void SaveAsTemplate()
+        {
+            var activity = (GeneralActivity)_jobManager.CurrentActivity;
+            var model = new SaveAsTemplateViewModel(new UserDefinedActivityTemplate(activity.Name, "1.0", activity.Description, activity.GetType().Name, activity.Name + "Activity",
+                GetCreationScript(activity), ReadScript(activity, activity.PreExecuteScript), ReadScript(activity, activity.PostExecuteScript)));
+            if (!_modalDialogs.ShowDialog("Save As Template", model, new SaveAsTemplateView(), model.Validate))
+            {
+                return;
+            }
+
+            var template = new UserDefinedActivityTemplate(model.Name, model.Version, model.Description, model.BaseType, model.NewInstanceName,
+                model.CreationScript, model.PreExecuteScript, model.PostExecuteScript);
+            try
+            {
+                template.ToXml().Save(model.FullPath);
+                _eventAggregator.Publish(new UserDefineActivityTemplateAddedMessage());
+            }
+            catch (Exception ex)
+            {
+                _messageBoxService.Show(ex.Message, "Save As Template", MessageBoxButtons.Ok, MessageBoxIcon.Error);
+            }
+        }
+
+        private static string ReadScript(Activity activity, string scriptFile)
+        {
+            // a template holds the scripts' text, which the activity created from it writes back to files
+            if (string.IsNullOrWhiteSpace(scriptFile))
+            {
+                return null;
+            }
+
+            string path = Path.Combine(activity.Workspace, scriptFile);
+            return File.Exists(path) ? File.ReadAllText(path) : null;
+        }
+
         public IList<ViewItem> DefaultViews => _defaultViews ?? (_defaultViews = _viewManager.GetDefaultViews().Select(x => new ViewItem(x.Uid, x.Title, x.Icon)).ToList());
         public ICommand ActivateViewCommand => _activateViewCommand ?? (_activateViewCommand = new DelegateCommand<string>(ActivateView));
 
@@ -1156,6 +1230,41 @@ namespace GALDALOR.Sesam.Manager.Win
         private ICommand _resetLayoutCommand;
         private ICommand _activateViewCommand;
         private ICommand _closeDocumentCommand;
+
+        public ICommand OpenOptionsCommand => _openOptionsCommand ?? (_openOptionsCommand = new DelegateCommand(OpenOptions));
+        public ICommand ExitCommand => _exitCommand ?? (_exitCommand = new DelegateCommand(Exit));
+        public ICommand UndoCommand => _undoCommand ?? (_undoCommand = new DelegateCommand(Undo, CanUndo));
+        public ICommand RedoCommand => _redoCommand ?? (_redoCommand = new DelegateCommand(Redo, CanRedo));
+        public ICommand OpenHelpCommand => _openHelpCommand ?? (_openHelpCommand = new DelegateCommand(OpenHelp));
+        public ICommand NewJobCommand => _newJobCommand ?? (_newJobCommand = new DelegateCommand(NewJob));
+        public ICommand NewGeniEJobCommand => _newGeniEJobCommand ?? (_newGeniEJobCommand = new DelegateCommand(() => NewJob(SesamApplication.GeniE), () => CanNewJob(SesamApplication.GeniE)));
+        public ICommand NewDeepCJobCommand => _newDeepCJobCommand ?? (_newDeepCJobCommand = new DelegateCommand(() => NewJob(SesamApplication.DeepC), () => CanNewJob(SesamApplication.DeepC)));
+        public ICommand NewHydroDJobCommand => _newHydroDJobCommand ?? (_newHydroDJobCommand = new DelegateCommand(() => NewJob(SesamApplication.HydroD), () => CanNewJob(SesamApplication.HydroD)));
+        public ICommand OpenJobCommand => _openJobCommand ?? (_openJobCommand = new DelegateCommand(OpenJob));
+        public ICommand OpenJobsCommand => _openJobsCommand ?? (_openJobsCommand = new DelegateCommand(OpenJobs));
+        public ICommand SaveCommand => _saveCommand ?? (_saveCommand = new DelegateCommand(Save, CanSave));
+        public ICommand SaveAllCommand => _saveAllCommand ?? (_saveAllCommand = new DelegateCommand(SaveAll, CanSaveAll));
+        public ICommand ImportJsCommand => _importJsCommand ?? (_importJsCommand = new DelegateCommand(ImportJs, CanImport));
+        public ICommand ImportXmlCommand => _importXmlCommand ?? (_importXmlCommand = new DelegateCommand(ImportXml, CanImport));
+        public ICommand ImportZipCommand => _importZipCommand ?? (_importZipCommand = new DelegateCommand(ImportZip, CanImport));
+        public ICommand ImportJnlCommand => _importJnlCommand ?? (_importJnlCommand = new DelegateCommand(ImportJnl, CanImport));
+        public ICommand ExportJsCommand => _exportJsCommand ?? (_exportJsCommand = new DelegateCommand(ExportJs, HasCurrentJob));
+        public ICommand ExportXmlCommand => _exportXmlCommand ?? (_exportXmlCommand = new DelegateCommand(ExportXml, HasCurrentJob));
+        public ICommand ExportZipCommand => _exportZipCommand ?? (_exportZipCommand = new DelegateCommand(ExportZip, HasCurrentJob));
+        public ICommand ExportZipCustomizedCommand => _exportZipCustomizedCommand ?? (_exportZipCustomizedCommand = new DelegateCommand(ExportZipCustomized, HasCurrentJob));
+        public ICommand RunJobCommand => _runJobCommand ?? (_runJobCommand = new DelegateCommand(RunJob, CanRunJob));
+        public ICommand RunActivityCommand => _runActivityCommand ?? (_runActivityCommand = new DelegateCommand(RunActivity, CanRunActivity));
+        public ICommand StartAvmCommand => _startAvmCommand ?? (_startAvmCommand = new DelegateCommand(StartAvm));
+        public ICommand SyncAvmCommand => _syncAvmCommand ?? (_syncAvmCommand = new DelegateCommand(SyncAvm));
+        public ICommand TranslateJnlCommand => _translateJnlCommand ?? (_translateJnlCommand = new DelegateCommand(TranslateJnl));
+        public ICommand SaveAsTemplateCommand => _saveAsTemplateCommand ?? (_saveAsTemplateCommand = new DelegateCommand(SaveAsTemplate, CanSaveAsTemplate));
+        public ICommand ResetLayoutCommand => _resetLayoutCommand ?? (_resetLayoutCommand = new DelegateCommand(ResetLayout));
+        public ICommand CloseDocumentCommand => _closeDocumentCommand ?? (_closeDocumentCommand = new DelegateCommand(CloseDocument, () => _viewManager.ActiveDocument != null));
+
+        // an import goes into the current job (or a new one) unless the current job runs
+        private bool CanImport() => _jobManager.CurrentJob == null || CurrentJobNotRunning();
+
+        private bool HasCurrentJob() => _jobManager.CurrentJob != null;
         #endregion
     }
 }
