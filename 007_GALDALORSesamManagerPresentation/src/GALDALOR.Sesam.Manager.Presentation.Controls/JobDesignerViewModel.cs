@@ -172,6 +172,8 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 
         #region Commands
 
+        public ICommand OpenFolderCommand => _openFolderCommand ?? (_openFolderCommand = new DelegateCommand(OpenFolder, () => SelectedItem != null));
+
         public ICommand RenameCommand
         {
             get

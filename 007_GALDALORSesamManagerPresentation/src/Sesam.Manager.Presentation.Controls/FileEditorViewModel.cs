@@ -100,6 +100,11 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls {
             }
         }
 
+        public ICommand ResetCommand => _resetCommand ?? (_resetCommand = new DelegateCommand(Reset, CanReset));
+        public ICommand SaveCommand => _saveCommand ?? (_saveCommand = new DelegateCommand(Save, CanSave));
+        public ICommand StartFindCommand => _startFindCommand ?? (_startFindCommand = new DelegateCommand(StartFindText, CanFindText));
+        public ICommand StopFindCommand => _stopFindCommand ?? (_stopFindCommand = new DelegateCommand(StopFindText));
+
         public override bool CanClose() {
             if (IsDirty) {
                 var ret = _messageBoxService.Show("The content has been changed. Do you want to save the changes?", "Save changes", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, false);

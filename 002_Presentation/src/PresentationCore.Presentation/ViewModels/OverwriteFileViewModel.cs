@@ -46,6 +46,9 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
         private ICommand _keepCommand;
         #endregion
 
+        public ICommand CopyCommand => _copyCommand ?? (_copyCommand = new DelegateCommand(Copy));
+        public ICommand KeepCommand => _keepCommand ?? (_keepCommand = new DelegateCommand(Keep));
+
         #region public methods
 
         public OverwriteFileViewModel(string title, string sourceFile, string targetFile)

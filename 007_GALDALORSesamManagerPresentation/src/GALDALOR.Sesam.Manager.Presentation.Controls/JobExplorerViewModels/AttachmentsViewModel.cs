@@ -66,6 +66,10 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             }
         }
 
+        public System.Windows.Input.ICommand AddAttachmentCommand => _addAttachmentCommand ?? (_addAttachmentCommand = new DelegateCommand(AddAttachment, () => CurrentActivity != null));
+        public System.Windows.Input.ICommand DeleteAttachmentCommand => _deleteAttachmentCommand ?? (_deleteAttachmentCommand = new DelegateCommand(DeleteAttachment, HasSelectedAttachment));
+        public System.Windows.Input.ICommand CopyToLocalAttachmentCommand => _copyToLocalAttachmentCommand ?? (_copyToLocalAttachmentCommand = new DelegateCommand(CopyToLocalAttachment, () => CurrentAttachment != null && !CurrentAttachment.IsLocal));
+
         public bool HasSelectedAttachment()
         {
             return CurrentAttachment != null;

@@ -32,6 +32,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             NodeActivity = activity;
             OpenFolderCommand = new DelegateCommand(OpenFolder, () => Directory.Exists(Folder));
             DeleteAllCommand = new DelegateCommand(DeleteAll, () => !IsLogical && Directory.Exists(Folder));
+            CleanUpCommand = new DelegateCommand(CleanUp, () => NodeActivity != null && !IsLogical);
         }
 
         public override bool IsLogical
@@ -48,6 +49,19 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         private void OpenFolder()
         {
             Process.Start(Folder);
+        }
+
+        private void CleanUp()
+        {
+            var viewModel = new CleanupFileTypeViewModel();
+            var modalDialogs = GALDALOR.Commons.ComponentModel.ServiceContainer.Current.Resolve<GALDALOR.BRIX.Explorer.IModalDialogs>();
+            if (!modalDialogs.ShowDialog("Clean Up", viewModel, new CleanupFileTypeView()))
+            {
+                return;
+            }
+
+            CleanupActivity(NodeActivity, viewModel.CleanupFileTypes);
+            FileExplorer.Refresh();
         }
 
         private static void CleanupActivity(Activity activity, string[] extensions)

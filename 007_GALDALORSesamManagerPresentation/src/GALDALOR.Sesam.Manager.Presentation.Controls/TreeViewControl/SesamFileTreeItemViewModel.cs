@@ -465,6 +465,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             Extension = Path.GetExtension(name).TrimStart('.');
             Parent = parent;
             OpenFileCommand = new DelegateCommand(OpenFile);
+            OpenWithFileCommand = new DelegateCommand(OpenWithFile, () => IsExist);
             OpenWithNotepadCommand = new DelegateCommand(OpenWithNotepad, CanOpenWithNotepad);
             ExploreFileCommand = new DelegateCommand(ExploreFile);
             DeleteLogicalFileCommand = new DelegateCommand(DeleteLogicalFile, () => IsLogical);
@@ -547,6 +548,12 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             {
                 System.Diagnostics.Process.Start("notepad.exe", "\"" + FullPath + "\"");
             }
+        }
+
+        private void OpenWithFile()
+        {
+            // the Windows "Open with" dialog for the file
+            System.Diagnostics.Process.Start("rundll32.exe", "shell32.dll,OpenAs_RunDLL " + FullPath);
         }
 
         /// <summary>

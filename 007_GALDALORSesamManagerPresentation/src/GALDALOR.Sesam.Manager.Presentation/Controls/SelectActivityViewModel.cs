@@ -37,6 +37,10 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             get { return "Select activities"; }
         }
 
+        public ICommand RunCommand => _runCommand ?? (_runCommand = new DelegateCommand(Run, CanRun));
+        public ICommand HoldCommand => _holdCommand ?? (_holdCommand = new DelegateCommand(Hold, CanHold));
+        public ICommand CancelCommand => _cancelCommand ?? (_cancelCommand = new DelegateCommand(Cancel, CanCancel));
+
         public IList<TriStateActivityTreeItem> RootNodes
         {
             get { return new List<TriStateActivityTreeItem> {_rootNode}; }

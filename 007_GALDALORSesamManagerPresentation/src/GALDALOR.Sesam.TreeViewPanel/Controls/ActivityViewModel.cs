@@ -294,6 +294,26 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         }
 
 
+        #region Commands
+
+        public ICommand RunCommand => _runCommand ?? (_runCommand = new DelegateCommand(Run, CanRun));
+        public ICommand OpenFolderCommand => _openFolderCommand ?? (_openFolderCommand = new DelegateCommand(OpenFolder, () => Directory.Exists(Activity.Workspace)));
+        public ICommand RenameCommand => _renameCommand ?? (_renameCommand = new DelegateCommand(Rename, CanRename));
+        public ICommand DeleteCommand => _deleteCommand ?? (_deleteCommand = new DelegateCommand(Delete, CanDelete));
+        public ICommand ShowPropertiesCommand => _showPropertiesCommand ?? (_showPropertiesCommand = new DelegateCommand(ShowProperties));
+        public ICommand ResetRunningStatusCommand => _resetRunningStatusCommand ?? (_resetRunningStatusCommand = new DelegateCommand(ResetStatus, CanResetStatus));
+        public ICommand InverseActiveStatusCommand => _inverseActiveStatusCommand ?? (_inverseActiveStatusCommand = new DelegateCommand(InvertActiveStatus, CanInvertActiveStatus));
+        public ICommand SetDatabaseStatusNewCommand => _setDatabaseStatusNewCommand ?? (_setDatabaseStatusNewCommand = new DelegateCommand(SetDatabaseStatusNew, CanSetDatabaseStatusNew));
+        public ICommand SetInputModeBackgroundCommand => _setInputModeBackgroundCommand ?? (_setInputModeBackgroundCommand = new DelegateCommand(SetInputModeBackground, () => SubActivitiesHasInputMode(_activity, InputMode.Interactive)));
+        public ICommand SetInputModeInteractiveCommand => _setInputModeInteractiveCommand ?? (_setInputModeInteractiveCommand = new DelegateCommand(SetInputModeInteractive, () => SubActivitiesHasInputMode(_activity, InputMode.Background)));
+        public ICommand SetProgramVersionDefaultCommand => _setProgramVersionDefaultCommand ?? (_setProgramVersionDefaultCommand = new DelegateCommand(SetProgramVersionDefault, CanSetProgramVersionDefault));
+        public ICommand SetProgramVersionLatestCommand => _setProgramVersionLatestCommand ?? (_setProgramVersionLatestCommand = new DelegateCommand(SetProgramVersionLatest, CanSetProgramVersionLatest));
+        public ICommand SetProgramVersionToSpecificCommand => _setProgramVersionToSpecificCommand ?? (_setProgramVersionToSpecificCommand = new DelegateCommand(SetProgramVersionToSpecific, CanSetProgramVersionToSpecific));
+        public ICommand CollapseAllCommand => _collapseAllCommand ?? (_collapseAllCommand = new DelegateCommand(CollapseAll));
+        public ICommand ExpandAllCommand => _expandAllCommand ?? (_expandAllCommand = new DelegateCommand(ExpandAll));
+
+        #endregion
+
         public void Rename()
         {
             IsEditing = true;

@@ -77,6 +77,9 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             get { return Enumerable.Range(1, 5); }
         }
 
+        public ICommand AbortCommand => _abortCommand ?? (_abortCommand = new DelegateCommand(Abort, CanAbort));
+        public ICommand DeleteCommand => _deleteCommand ?? (_deleteCommand = new DelegateCommand(Delete, CanDelete));
+
         public Task SelectedTask
         {
             get { return _selectedTask; }

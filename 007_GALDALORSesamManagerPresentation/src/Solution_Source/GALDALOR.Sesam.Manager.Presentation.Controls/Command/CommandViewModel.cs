@@ -44,6 +44,9 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             set { _id = value; }
         }
 
+        public ICommand ExecuteCommand => _executeCommand ?? (_executeCommand = new DelegateCommand(Execute, CanExecute));
+        public ICommand ClearCommand => _clearCommand ?? (_clearCommand = new DelegateCommand(Clear, CanClear));
+
         public string Output
         {
             get { return _output; }

@@ -122,6 +122,11 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             }
         }
 
+        public ICommand ClearErrorsCommand => _clearErrorsCommand ?? (_clearErrorsCommand = new DelegateCommand(ClearErrors, CanClearErrors));
+        public ICommand ClearWarningsCommand => _clearWarningsCommand ?? (_clearWarningsCommand = new DelegateCommand(ClearWarnings, CanClearWarnings));
+        public ICommand ClearMessagesCommand => _clearMessagesCommand ?? (_clearMessagesCommand = new DelegateCommand(ClearMessages, CanClearMessages));
+        public ICommand CopyMessageCommand => _copyMessageCommand ?? (_copyMessageCommand = new DelegateCommand(CopyMessage, CanCopyMessage));
+
         public MessageItem SelectedMessageItem
         {
             get { return _selectedMessageItem; }

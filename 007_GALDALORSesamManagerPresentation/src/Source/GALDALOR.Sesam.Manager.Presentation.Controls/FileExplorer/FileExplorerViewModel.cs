@@ -71,6 +71,9 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             get { return _jobFileProject; }
         }
 
+        public ICommand ShowAllCommand => _showAllCommand ?? (_showAllCommand = new DelegateCommand(ShowAllFiles, () => IsVisible));
+        public ICommand RefreshCommand => _refreshCommand ?? (_refreshCommand = new DelegateCommand(Refresh, () => _jobFileProject != null));
+
         public SesamFileTreeItemViewModel SelectedItem { get; set; }
 
         public string Repository

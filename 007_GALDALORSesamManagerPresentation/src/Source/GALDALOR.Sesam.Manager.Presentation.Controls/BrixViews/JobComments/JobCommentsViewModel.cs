@@ -35,6 +35,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             EditCommand = new DelegateCommand(Edit, () => Editable && !IsEditing);
             SubmitCommand = new DelegateCommand(Submit, () => IsEditing);
             CancelCommand = new DelegateCommand(Cancel, () => IsEditing);
+            PopUpCommand = new DelegateCommand(PopUp, () => Editable);
             if (_eventAggregator != null)
             {
                 _eventAggregator.Subscribe<CurrentJobChangedMessage>(HandleCurrentJobChanged);
@@ -119,6 +120,18 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             IsEditing = false;
         }
         
+        private void PopUp()
+        {
+            var viewModel = new TextEditorViewModel(Comments);
+            if (!_modalDialogs.ShowDialog("Job Comments", viewModel, new TextEditorView()) || !viewModel.HasChanges())
+            {
+                return;
+            }
+
+            Comments = viewModel.Text;
+            Submit();
+        }
+
         #region Event handlers
 
         private void HandleCurrentJobChanged(CurrentJobChangedMessage message)
