@@ -354,7 +354,7 @@ namespace GALDALOR.Sesam.Manager.Model
             {
                 return name;
             }
-            return Path.Combine(_optionsService.Retrieve().RootWorkspace, name + "\\" + name + ".xml");
+            return Path.Combine(_optionsService.Retrieve().RootWorkspace, name + Path.DirectorySeparatorChar + name + ".xml");
         }        
 
         #region workspace change

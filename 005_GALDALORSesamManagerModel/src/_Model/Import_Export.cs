@@ -236,12 +236,10 @@ namespace GALDALOR.Sesam.Manager.Model
             while (!unzipAsyncResult.IsCompleted)
             {
                 Thread.Sleep(100);
-                if (Application.Current != null)
+                // WPF is loaded only in the program (Mono has none): the dispatcher pumping is kept in its own method.
+                if (AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework"))
                 {
-                    Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, (Action)(() =>
-                    {
-                        Application.Current.MainWindow.UpdateLayout();
-                    }));
+                    UpdateMainWindowLayout();
                 }
             }
             Job otherJob = unZipFunc.EndInvoke(unzipAsyncResult);
@@ -256,6 +254,17 @@ namespace GALDALOR.Sesam.Manager.Model
                            "Import Zip",
                            job,
                            otherJob);
+        }
+
+        private static void UpdateMainWindowLayout()
+        {
+            if (Application.Current != null)
+            {
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, (Action)(() =>
+                {
+                    Application.Current.MainWindow.UpdateLayout();
+                }));
+            }
         }
 
         public Job UnzipJob(string fileName, Job job)

@@ -43,7 +43,13 @@ namespace GALDALOR.Commons.ObservableModel
         /// <summary>Creates a model object and gives it its script name (inside BeginInit/EndInit).</summary>
         public object CreateObject(Type type, string name)
         {
-            var result = Activator.CreateInstance(type);
+            var undo = _undoRedoService as UndoRedo.UndoRedoService;
+            object result;
+            // The defaults a constructor sets are no change of their own: the creation is journaled below as one statement.
+            using (undo != null ? undo.Suspend() : null)
+            {
+                result = Activator.CreateInstance(type);
+            }
             var scriptable = result as IScriptableObject;
             var observable = result as ObservableObject;
             if (scriptable != null && !string.IsNullOrEmpty(name))
@@ -57,7 +63,6 @@ namespace GALDALOR.Commons.ObservableModel
                 {
                     observable.EndInit();
                 }
-                var undo = _undoRedoService as UndoRedo.UndoRedoService;
                 if (undo != null)
                 {
                     undo.RecordStatement(string.Format("{0} = new {1}();", name, type.Name));

@@ -6,13 +6,10 @@ using Xunit;
 
 namespace GALDALOR.Sesam.Manager.Tests.Common
 {
+    // The model's fixture keeps the per-user application data folder (XDG_CONFIG_HOME under Mono) out of the real profile.
+    [Collection("Model")]
     public class RecentFileManagerTests
     {
-        static RecentFileManagerTests()
-        {
-            // keep the recent-files document (under the per-user application data folder) out of the real profile (Mono)
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "SesamRecent", Path.GetRandomFileName()));
-        }
 
         [Fact]
         public void RecentFilesArePersistedAndReadBackNewestFirstAtMostFive()

@@ -6,11 +6,19 @@ using Xunit;
 
 namespace GALDALOR.Sesam.Manager.Tests.Common
 {
-    // The AVM stand-in's settings file is process-wide: tests that set it share this collection.
-    [Collection("AppVersionSettings")]
+    // The AVM stand-in's settings file is process-wide: these tests run in the model's collection and put it back.
+    [Collection("Model")]
     public class SesamApplicationServiceTests
     {
         private const string Entry = "<Application Name='{0}' VersionNumber='{1}' Platform='{2}' ExeFilePath='{3}' IsDefault='{4}' Category='Sesam' ProductType='V' />";
+
+        private readonly string _previousSettingsFile = AppVersionServiceLocator.SettingsFile;
+
+        private void RestoreSettings()
+        {
+            AppVersionServiceLocator.SettingsFile = _previousSettingsFile;
+            AppVersionServiceLocator.Default.Reload(false);
+        }
 
         private static string WriteSettings(string dir, params string[] entries)
         {
@@ -46,7 +54,7 @@ namespace GALDALOR.Sesam.Manager.Tests.Common
             }
             finally
             {
-                AppVersionServiceLocator.SettingsFile = null;
+                RestoreSettings();
             }
         }
 
@@ -68,7 +76,7 @@ namespace GALDALOR.Sesam.Manager.Tests.Common
             }
             finally
             {
-                AppVersionServiceLocator.SettingsFile = null;
+                RestoreSettings();
             }
         }
     }

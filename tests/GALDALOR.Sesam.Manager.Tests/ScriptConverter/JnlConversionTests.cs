@@ -7,6 +7,8 @@ using Xunit;
 
 namespace GALDALOR.Sesam.Manager.Tests.ScriptConverter
 {
+    // ConvertRunner's converter list is static, and the model's ScriptConvertService loads it too: run with the model's tests.
+    [Collection("Model")]
     public class JnlConversionTests
     {
         private const string Journal =
@@ -38,7 +40,7 @@ namespace GALDALOR.Sesam.Manager.Tests.ScriptConverter
             {
                 { "IsTranslateMode", true }, { "IncludeExecutionCommand", includeExecution.Value }
             };
-            return ConvertRunner.ConvertToString(jnl, ".jnl", ".js", null, settings, root);
+            return ConvertRunner.ConvertToString(jnl, ".jnl", ".js", null, settings, root).Replace("_repository" + Path.DirectorySeparatorChar, "_repository\\"); // the expected scripts are written in the Windows form
         }
 
         private static string Lines(params string[] lines)

@@ -314,7 +314,7 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Js
                 var inputFile = behavior.Parameters["$inputfile$"];
                 if (!System.IO.Path.IsPathRooted(inputFile))
                 {
-                    inputFile = @"_repository\" + inputFile;
+                    inputFile = "_repository" + System.IO.Path.DirectorySeparatorChar + inputFile;
                     behavior.Parameters["$inputfile$"] = inputFile;
                 }
             }
@@ -425,13 +425,13 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Js
                     {
                         behavior.Parameters[key] = "_repository";
                     }
-                    else if (parameter.StartsWith(@".\"))
+                    else if (parameter.StartsWith("." + System.IO.Path.DirectorySeparatorChar))
                     {
                         behavior.Parameters[key] = "_repository" + parameter.Substring(1);
                     }
                     if (!behavior.Parameters[key].StartsWith("_repository"))
                     {
-                        behavior.Parameters[key] = @"_repository\" + parameter;
+                        behavior.Parameters[key] = "_repository" + System.IO.Path.DirectorySeparatorChar + parameter;
                     }
                     
                 }

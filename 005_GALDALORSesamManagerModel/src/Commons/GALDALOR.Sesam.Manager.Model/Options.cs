@@ -166,7 +166,7 @@ namespace GALDALOR.Sesam.Manager.Model
             {
                 T value;
 
-                if (defaultValue.GetType().IsEnum)
+                if (typeof(T).IsEnum)
                 {
                     value= (T) Enum.Parse(typeof(T), element.Value);
                 }

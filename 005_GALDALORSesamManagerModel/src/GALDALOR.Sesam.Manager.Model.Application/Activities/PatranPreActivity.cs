@@ -138,7 +138,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
         {
             var compositeTask = new CompositeExecutableTask();
             compositeTask.NotifyProgress(TaskProgressNotified, true);
-            var syncContext = SynchronizationContext.Current;
+            var syncContext = SynchronizationContext.Current ?? new SynchronizationContext(); // off the UI thread: runs on the worker
 
             var preExecutionTask = new ExecuteActionTask<object>((scope, o) =>
             {

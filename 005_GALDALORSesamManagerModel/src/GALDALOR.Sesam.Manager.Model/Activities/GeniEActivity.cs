@@ -111,6 +111,12 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 
         private readonly ObservableCollection<string> _licenses;
 
+        public GeniEActivity()
+        {
+            LengthUnits = Enum.GetNames(typeof(Length));
+            LengthUnit = DefaultLengthUnit;
+        }
+
         protected override string GetCommandLineArgs(bool usePredefined = false)
         {
             var cmdLineArgs = new StringBuilder();

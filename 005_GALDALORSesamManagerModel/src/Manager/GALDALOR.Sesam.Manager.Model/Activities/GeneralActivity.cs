@@ -79,7 +79,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
             var group = new CompositeExecutableTask();
             group.NotifyProgress(TaskProgressNotified, true);
 
-            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext context = SynchronizationContext.Current ?? new SynchronizationContext(); // off the UI thread: runs on the worker
 
             var preExecutionTask = new ExecuteActionTask<Object>((scope, result) =>
                 {

@@ -222,7 +222,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
             task.NotifyProgress(TaskProgressNotified, true);
 
             // Get the current synchronization context so the new task can be executed in UI thread.
-            var syncContext = SynchronizationContext.Current;
+            var syncContext = SynchronizationContext.Current ?? new SynchronizationContext(); // off the UI thread: runs on the worker
 
             var preExecuteTask = new ExecuteActionTask<object>((scope, o) =>
             {

@@ -428,7 +428,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 		{
 			var task = new CompositeExecutableTask();
 			task.NotifyProgress(this.TaskProgressNotified, true);
-			var syncContext = SynchronizationContext.Current;
+			var syncContext = SynchronizationContext.Current ?? new SynchronizationContext(); // off the UI thread: runs on the worker
 			var blockBefore = new ExecuteActionTask<object>((scope, o) =>
 			{
 				var status = new CallBackStatus {Result = CallBackResult.Success};
