@@ -114,7 +114,6 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
         public GeniEActivity()
         {
             LengthUnits = Enum.GetNames(typeof(Length));
-            LengthUnit = DefaultLengthUnit;
         }
 
         protected override string GetCommandLineArgs(bool usePredefined = false)
