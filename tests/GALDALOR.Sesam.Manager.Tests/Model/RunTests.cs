@@ -70,7 +70,7 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             var task = Run(sestra, t =>
             {
                 started = started || (t.Message ?? string.Empty).Contains("starting Sestra");
-                if (started && watch.Elapsed > TimeSpan.FromSeconds(2.5))
+                if (started && watch.Elapsed > TimeSpan.FromSeconds(1))
                 {
                     t.Abort();
                 }
