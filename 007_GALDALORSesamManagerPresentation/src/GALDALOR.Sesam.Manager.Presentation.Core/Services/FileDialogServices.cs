@@ -3,9 +3,9 @@ using Microsoft.Win32;
 
 namespace GALDALOR.Sesam.Manager.Presentation.Core
 {
-    public class OpenFileDialogService : IOpenFileDialogService
+    public abstract class FileDialogService<TDialog> where TDialog : FileDialog, new()
     {
-        private readonly OpenFileDialog _dialog = new OpenFileDialog();
+        protected readonly TDialog _dialog = new TDialog();
 
         public string DefaultExtension { set { _dialog.DefaultExt = value; } }
 
@@ -13,12 +13,6 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
         {
             get { return _dialog.FileName; }
             set { _dialog.FileName = value; }
-        }
-
-        public string[] FileNames
-        {
-            get { return _dialog.FileNames; }
-            set { _dialog.FileName = value == null || value.Length == 0 ? string.Empty : value[0]; }
         }
 
         public string Filter { set { _dialog.Filter = value; } }
@@ -33,12 +27,6 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
         {
             get { return _dialog.Title; }
             set { _dialog.Title = value; }
-        }
-
-        public bool Multiselect
-        {
-            get { return _dialog.Multiselect; }
-            set { _dialog.Multiselect = value; }
         }
 
         public bool? ShowDialog()
@@ -47,35 +35,22 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
         }
     }
 
-    public class SaveFileDialogService : ISaveFileDialogService
+    public class OpenFileDialogService : FileDialogService<OpenFileDialog>, IOpenFileDialogService
     {
-        private readonly SaveFileDialog _dialog = new SaveFileDialog();
-
-        public string DefaultExtension { set { _dialog.DefaultExt = value; } }
-
-        public string FileName
+        public string[] FileNames
         {
-            get { return _dialog.FileName; }
-            set { _dialog.FileName = value; }
+            get { return _dialog.FileNames; }
+            set { _dialog.FileName = value == null || value.Length == 0 ? string.Empty : value[0]; }
         }
 
-        public string Filter { set { _dialog.Filter = value; } }
-
-        public string InitialDirectory
+        public bool Multiselect
         {
-            get { return _dialog.InitialDirectory; }
-            set { _dialog.InitialDirectory = value; }
+            get { return _dialog.Multiselect; }
+            set { _dialog.Multiselect = value; }
         }
+    }
 
-        public string Title
-        {
-            get { return _dialog.Title; }
-            set { _dialog.Title = value; }
-        }
-
-        public bool? ShowDialog()
-        {
-            return UiThread.Invoke(() => _dialog.ShowDialog(UiThread.MainWindow));
-        }
+    public class SaveFileDialogService : FileDialogService<SaveFileDialog>, ISaveFileDialogService
+    {
     }
 }
