@@ -64,9 +64,15 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             job.Description = "saved description";
             var genie = _fixture.AddActivity<GeniEActivity>(job, "GeniEActivity1");
             genie.Description = "model";
+            var sestra = _fixture.AddActivity<SestraActivity>(job, "Solve1");
+            var input = Path.Combine(sestra.Workspace, "solve.inp");
+            File.WriteAllText(input, "");
+            sestra.AnalysisType = SestraAnalysisType.UserDefined;
+            sestra.CmdInputFile = input;
             jobManager.SaveJob(job);
             var workflowFile = Path.Combine(_fixture.Workspace, job.Name, job.Name + ".xml");
             Assert.Contains("<Workspace>GeniEActivity1" + Path.DirectorySeparatorChar + "</Workspace>", File.ReadAllText(workflowFile));
+            Assert.Contains("<CmdInputFile>Solve1" + Path.DirectorySeparatorChar + "solve.inp</CmdInputFile>", File.ReadAllText(workflowFile));
             Assert.False(job.IsDirty);
 
             jobManager.CloseJob(job.Uid);
@@ -76,9 +82,11 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             Assert.NotSame(job, opened);
             Assert.Equal(job.Uid, opened.Uid);
             Assert.Equal("saved description", opened.Description);
-            var activity = Assert.IsType<GeniEActivity>(opened.Activities.Single());
+            var activity = Assert.IsType<GeniEActivity>(opened.Activities.First());
             Assert.Equal(new[] { "GeniEActivity1", "model" }, new[] { activity.Name, activity.Description });
             Assert.Equal(Path.Combine(opened.Workspace, "GeniEActivity1"), activity.Workspace.TrimEnd(Path.DirectorySeparatorChar));
+            Assert.Equal(input, Assert.IsType<SestraActivity>(opened.Activities.Last()).CmdInputFile);
+            Assert.Empty(_fixture.Resolve<IMessageListCache>().GetMessages(opened.Uid));
             Assert.Same(opened, jobManager.CurrentJob);
         }
 

@@ -34,8 +34,9 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
         }
 
         /// <summary>
-        /// Reads a graph: each object is created, linked to its parent list, then given its values through SetValue while it
-        /// initializes (coercion and change callbacks run, validation and undo do not); OnDeserialized follows for all.
+        /// Reads a graph: each object is created, linked to its parent list, then given its values through SetValue (in the
+        /// order of its ICustomScriptSerialize comparer, if any) while it initializes (coercion and change callbacks run,
+        /// validation and undo do not); OnDeserialized follows for all.
         /// </summary>
         public object Deserialize(XmlReader reader)
         {
@@ -188,25 +189,29 @@ namespace GALDALOR.Commons.ObservableModel.Serialization
                 target.UniqueID = XmlConvert.ToGuid(uid.Value);
             }
             target.LoadingRoot = _loadingRoot = _loadingRoot ?? target;
+            if (attach != null)
+            {
+                attach(target);
+            }
             if (custom != null && !_raw)
             {
                 custom.OnDeserializing();
             }
             target.BeginInit();
             var properties = ObservableProperty.GetProperties(type);
-            foreach (var child in element.Elements())
+            var values = element.Elements().Select(e => new { Element = e, Property = properties.FirstOrDefault(p => p.Name == e.Name.LocalName) })
+                .Where(v => v.Property != null);
+            var order = target as ICustomScriptSerialize;
+            if (order != null)
             {
-                var property = properties.FirstOrDefault(p => p.Name == child.Name.LocalName);
-                if (property != null)
-                {
-                    ReadProperty(target, property, child, created);
-                }
+                // the object's own order of setting its properties, as its script sets them (e.g. an analysis type before its input file)
+                values = values.OrderBy(v => v.Property, order.GetPropertyComparer());
+            }
+            foreach (var value in values.ToList())
+            {
+                ReadProperty(target, value.Property, value.Element, created);
             }
             target.EndInit();
-            if (attach != null)
-            {
-                attach(target);
-            }
             created.Add(target);
             return target;
         }
