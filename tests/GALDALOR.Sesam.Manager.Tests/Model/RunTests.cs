@@ -123,12 +123,15 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         private Task Run(Activity activity, Action<Task> whileRunning = null)
         {
             var executionData = activity.GetAllActivityProperties(x => x.Uid).ToDictionary(x => x, x => new ActivityExecutionData(x));
-            // started off the UI thread (no synchronization context), as a script host or the test runner does
+            // started and queued off the UI thread (no synchronization context: the events come on the worker), as a script host does
             Task task = null;
-            var starter = new Thread(() => task = activity.CreatePendingTask(true, executionData));
+            var starter = new Thread(() =>
+            {
+                task = activity.CreatePendingTask(true, executionData);
+                _fixture.Resolve<ITaskExecutionService>().ExecuteTask(task);
+            });
             starter.Start();
             starter.Join();
-            _fixture.Resolve<ITaskExecutionService>().ExecuteTask(task);
             var watch = Stopwatch.StartNew();
             while (!task.IsStopped && watch.Elapsed < TimeSpan.FromSeconds(60))
             {

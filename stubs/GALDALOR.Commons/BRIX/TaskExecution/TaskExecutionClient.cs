@@ -1,7 +1,9 @@
 // Stands in for the maker's GALDALOR.BRIX.TaskExecution in-process client: queues jobs on the TaskProcessor pool, controls
-// them by id, and hands their events (state, progress, errors) to the notification it was made with.
+// them by id, and hands their events (state, progress, errors) to the notification it was made with, in order, through the
+// synchronization context of the thread that queued the job (the program's UI thread), or directly where there is none.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace GALDALOR.BRIX.TaskExecution
 {
@@ -34,6 +36,7 @@ namespace GALDALOR.BRIX.TaskExecution
             }
 
             job.Client = this;
+            job.SynchronizationContext = SynchronizationContext.Current;
             job.Reset();
             job.State = TaskExecutionJobState.Queued;
             Publish(job, TaskExecutionEventType.StateChanged, null);
@@ -99,7 +102,15 @@ namespace GALDALOR.BRIX.TaskExecution
         {
             if (job.PublishTaskStatus && !_terminated)
             {
-                _notify(new TaskExecutionEvent(job.JobId, type, job.State, errorInfo));
+                var executionEvent = new TaskExecutionEvent(job.JobId, type, job.State, errorInfo);
+                if (job.SynchronizationContext == null)
+                {
+                    _notify(executionEvent);
+                }
+                else
+                {
+                    job.SynchronizationContext.Post(e => _notify((TaskExecutionEvent)e), executionEvent);
+                }
             }
         }
 

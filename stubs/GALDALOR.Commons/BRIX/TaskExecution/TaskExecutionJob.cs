@@ -45,6 +45,8 @@ namespace GALDALOR.BRIX.TaskExecution
 
         internal TaskExecutionClient Client { get; set; }
 
+        internal SynchronizationContext SynchronizationContext { get; set; }
+
         internal IExecutableTask Task { get; private set; }
 
         internal object Context { get; private set; }
