@@ -25,15 +25,20 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var box = d as RichTextBox;
-            if (box == null || (string)e.NewValue == ReadText(box))
+            if (box == null)
             {
                 return;
             }
 
+            // the handler is attached whatever the text, so edits reach the binding also when the box already shows it (an empty file)
             box.TextChanged -= OnBoxTextChanged;
-            var document = new FlowDocument { LineHeight = box.Document.LineHeight };
-            new TextRange(document.ContentStart, document.ContentEnd).Text = (string)e.NewValue ?? string.Empty;
-            box.Document = document;
+            if ((string)e.NewValue != ReadText(box))
+            {
+                var document = new FlowDocument { LineHeight = box.Document.LineHeight };
+                new TextRange(document.ContentStart, document.ContentEnd).Text = (string)e.NewValue ?? string.Empty;
+                box.Document = document;
+            }
+
             box.TextChanged += OnBoxTextChanged;
         }
 
