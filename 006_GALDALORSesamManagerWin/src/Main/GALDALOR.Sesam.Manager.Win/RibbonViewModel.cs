@@ -1245,8 +1245,8 @@ namespace GALDALOR.Sesam.Manager.Win
         public ICommand SaveCommand => _saveCommand ?? (_saveCommand = new DelegateCommand(Save, CanSave));
         public ICommand SaveAllCommand => _saveAllCommand ?? (_saveAllCommand = new DelegateCommand(SaveAll, CanSaveAll));
         public ICommand ImportJsCommand => _importJsCommand ?? (_importJsCommand = new DelegateCommand(ImportJs, CanImport));
-        public ICommand ImportXmlCommand => _importXmlCommand ?? (_importXmlCommand = new DelegateCommand(ImportXml, CanImport));
-        public ICommand ImportZipCommand => _importZipCommand ?? (_importZipCommand = new DelegateCommand(ImportZip, CanImport));
+        public ICommand ImportXmlCommand => _importXmlCommand ?? (_importXmlCommand = new DelegateCommand(ImportXml, CurrentJobNotRunning));
+        public ICommand ImportZipCommand => _importZipCommand ?? (_importZipCommand = new DelegateCommand(ImportZip, CurrentJobNotRunning));
         public ICommand ImportJnlCommand => _importJnlCommand ?? (_importJnlCommand = new DelegateCommand(ImportJnl, CanImport));
         public ICommand ExportJsCommand => _exportJsCommand ?? (_exportJsCommand = new DelegateCommand(ExportJs, HasCurrentJob));
         public ICommand ExportXmlCommand => _exportXmlCommand ?? (_exportXmlCommand = new DelegateCommand(ExportXml, HasCurrentJob));
@@ -1261,7 +1261,7 @@ namespace GALDALOR.Sesam.Manager.Win
         public ICommand ResetLayoutCommand => _resetLayoutCommand ?? (_resetLayoutCommand = new DelegateCommand(ResetLayout));
         public ICommand CloseDocumentCommand => _closeDocumentCommand ?? (_closeDocumentCommand = new DelegateCommand(CloseDocument, () => _viewManager.ActiveDocument != null));
 
-        // an import goes into the current job (or a new one) unless the current job runs
+        // JS and JNL go into the current job (or a new one) unless it runs; XML and ZIP need a current job (CurrentJobNotRunning)
         private bool CanImport() => _jobManager.CurrentJob == null || CurrentJobNotRunning();
 
         private bool HasCurrentJob() => _jobManager.CurrentJob != null;
