@@ -20,7 +20,6 @@ namespace GALDALOR.Sesam.Manager.Win
         {
             base.RunCore();
             CreateShell(Container.Resolve<IViewModelFactory>());
-            CmdLineArgsHelper.RunCmdLineArgs(Environment.GetCommandLineArgs().Skip(1).ToArray());
         }
 
         private void CreateShell(IViewModelFactory viewModelFactory)
@@ -45,6 +44,8 @@ namespace GALDALOR.Sesam.Manager.Win
             var shellViewModel = viewModelFactory.CreateViewModel<ShellViewModel>();
             shellViewModel.RibbonViewModel = ribbonViewModel;
             var shellView = new ShellView { DataContext = shellViewModel };
+            // the job named on the command line opens after the shell's own Loaded handler has restored the layout, so it stays in front
+            shellView.Loaded += (sender, e) => CmdLineArgsHelper.RunCmdLineArgs(Environment.GetCommandLineArgs().Skip(1).ToArray());
             shellView.Show();
 
             CheckRootWorkspace();
