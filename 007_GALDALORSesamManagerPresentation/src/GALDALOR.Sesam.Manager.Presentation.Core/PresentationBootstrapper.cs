@@ -27,9 +27,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
             Container.RegisterTypeIfMissing<ISaveFileDialogService, SaveFileDialogService>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IFolderDialogService, FolderDialogService>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IOverwriteFileDialogService, OverwriteFileDialogService>(ServiceLifetimeOption.Singleton);
-            Container.RegisterTypeIfMissing<IDispatcherService, DispatcherService>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IProgressBarService, ProgressBarService>(ServiceLifetimeOption.Singleton);
-            Container.RegisterTypeIfMissing<IDialogService, DialogService>(ServiceLifetimeOption.Singleton);
             Container.RegisterTypeIfMissing<IModalDialogs, ModalDialogs>(ServiceLifetimeOption.Singleton);
             base.ConfigureServices();
         }

@@ -27,6 +27,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
         private readonly Dictionary<Dock, GridSplitter> _splitters = new Dictionary<Dock, GridSplitter>();
         private readonly Dictionary<Dock, double> _paneSizes = new Dictionary<Dock, double> { { Dock.Left, 250 }, { Dock.Top, 150 }, { Dock.Right, 300 }, { Dock.Bottom, 200 } };
         private DockingWindow _primaryDocument;
+        private DockingWindow _activeWindow;
 
         public DockSite()
         {
@@ -124,13 +125,6 @@ namespace ActiproSoftware.Windows.Controls.Docking
         public DockingWindowCollection DocumentWindows { get; private set; }
 
         public DockingWindowCollection ToolWindows { get; private set; }
-
-        public DockingWindow ActiveWindow { get; private set; }
-
-        public DockingWindow PrimaryDocument
-        {
-            get { return _primaryDocument; }
-        }
 
         /// <summary>Layout entries (side, open) read by a LazyLoad deserialization for tool windows that did not exist yet.</summary>
         internal Dictionary<string, Tuple<Dock, bool>> PendingLayout { get; private set; }
@@ -316,9 +310,9 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
             (window is ToolWindow ? ToolWindows : DocumentWindows).Remove(window);
             window.DockSite = null;
-            if (ActiveWindow == window)
+            if (_activeWindow == window)
             {
-                ActiveWindow = null;
+                _activeWindow = null;
             }
 
             UpdatePanes();
@@ -359,12 +353,12 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
         private void OnWindowActivated(DockingWindow window)
         {
-            if (ActiveWindow == window)
+            if (_activeWindow == window)
             {
                 return;
             }
 
-            ActiveWindow = window;
+            _activeWindow = window;
             if (WindowActivated != null)
             {
                 WindowActivated(this, new DockingWindowEventArgs(window));

@@ -108,14 +108,13 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
     public class ToolWindow : DockingWindow
     {
-        public static readonly DependencyProperty DockSideProperty = DependencyProperty.Register("DockSide", typeof(Dock), typeof(ToolWindow), new PropertyMetadata(Dock.Right));
+        public ToolWindow()
+        {
+            DockSide = Dock.Right;
+        }
 
         /// <summary>The pane (Left, Top, Right, Bottom) the tool window is shown in.</summary>
-        public Dock DockSide
-        {
-            get { return (Dock)GetValue(DockSideProperty); }
-            set { SetValue(DockSideProperty, value); }
-        }
+        internal Dock DockSide { get; set; }
     }
 
     public class DockingWindowCollection : ReadOnlyObservableCollection<DockingWindow>

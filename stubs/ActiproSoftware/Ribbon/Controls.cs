@@ -134,7 +134,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
     }
 
     /// <summary>
-    /// A toggle button. With a Command it asks CanExecute with an ICheckableCommandParameter (whose Tag is CommandParameter)
+    /// A toggle button. With a Command it asks CanExecute with an ICheckableCommandParameter
     /// and, when the handler sets Handled, takes IsChecked from it.
     /// </summary>
     public class ToggleButton : System.Windows.Controls.Primitives.ToggleButton
@@ -198,7 +198,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 
         private void UpdateIsChecked()
         {
-            var parameter = new CheckableCommandParameter(CommandParameter);
+            var parameter = new CheckableCommandParameter();
             var routed = Command as RoutedCommand;
             if (routed != null)
             {

@@ -171,15 +171,8 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Input
         bool IsChecked { get; set; }
     }
 
-    public class CheckableCommandParameter : ICheckableCommandParameter
+    internal class CheckableCommandParameter : ICheckableCommandParameter
     {
-        public CheckableCommandParameter(object tag)
-        {
-            Tag = tag;
-        }
-
-        public object Tag { get; private set; }
-
         public bool Handled { get; set; }
 
         public bool IsChecked { get; set; }

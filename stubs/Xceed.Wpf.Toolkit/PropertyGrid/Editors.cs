@@ -9,44 +9,34 @@ using System.Windows.Data;
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid.Editors
 {
-    public interface ITypeEditor
+    internal static class DefaultEditors
     {
-        FrameworkElement ResolveEditor(PropertyItem propertyItem);
-    }
-
-    public class TextBoxEditor : ITypeEditor
-    {
-        public FrameworkElement ResolveEditor(PropertyItem propertyItem)
+        public static FrameworkElement ResolveEditor(PropertyItem propertyItem)
         {
-            var editor = new TextBox { DataContext = propertyItem, IsReadOnly = propertyItem.IsReadOnly || !propertyItem.CanEditAsText, BorderThickness = new Thickness(0) };
-            editor.SetBinding(TextBox.TextProperty, new Binding("Value")
+            var type = Nullable.GetUnderlyingType(propertyItem.PropertyType) ?? propertyItem.PropertyType;
+            var mode = propertyItem.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay;
+            if (type == typeof(bool))
             {
-                Mode = editor.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay,
+                var checkBox = new CheckBox { DataContext = propertyItem, IsEnabled = !propertyItem.IsReadOnly, VerticalAlignment = VerticalAlignment.Center };
+                checkBox.SetBinding(ToggleButton.IsCheckedProperty, new Binding("Value") { Mode = mode });
+                return checkBox;
+            }
+
+            if (type.IsEnum)
+            {
+                var comboBox = new ComboBox { DataContext = propertyItem, IsEnabled = !propertyItem.IsReadOnly, ItemsSource = Enum.GetValues(type), BorderThickness = new Thickness(0) };
+                comboBox.SetBinding(Selector.SelectedItemProperty, new Binding("Value") { Mode = mode });
+                return comboBox;
+            }
+
+            var textBox = new TextBox { DataContext = propertyItem, IsReadOnly = propertyItem.IsReadOnly || !propertyItem.CanEditAsText, BorderThickness = new Thickness(0) };
+            textBox.SetBinding(TextBox.TextProperty, new Binding("Value")
+            {
+                Mode = textBox.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay,
                 ValidatesOnExceptions = true,
                 ConverterCulture = CultureInfo.CurrentCulture
             });
-            return editor;
-        }
-    }
-
-    public class CheckBoxEditor : ITypeEditor
-    {
-        public FrameworkElement ResolveEditor(PropertyItem propertyItem)
-        {
-            var editor = new CheckBox { DataContext = propertyItem, IsEnabled = !propertyItem.IsReadOnly, VerticalAlignment = VerticalAlignment.Center };
-            editor.SetBinding(ToggleButton.IsCheckedProperty, new Binding("Value") { Mode = propertyItem.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay });
-            return editor;
-        }
-    }
-
-    public class EnumComboBoxEditor : ITypeEditor
-    {
-        public FrameworkElement ResolveEditor(PropertyItem propertyItem)
-        {
-            var type = Nullable.GetUnderlyingType(propertyItem.PropertyType) ?? propertyItem.PropertyType;
-            var editor = new ComboBox { DataContext = propertyItem, IsEnabled = !propertyItem.IsReadOnly, ItemsSource = Enum.GetValues(type), BorderThickness = new Thickness(0) };
-            editor.SetBinding(Selector.SelectedItemProperty, new Binding("Value") { Mode = propertyItem.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay });
-            return editor;
+            return textBox;
         }
     }
 }

@@ -12,10 +12,12 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
 {
     public class PropertyItem : INotifyPropertyChanged
     {
+        private readonly PropertyDescriptor _propertyDescriptor;
+
         public PropertyItem(object instance, PropertyDescriptor propertyDescriptor)
         {
             Instance = instance;
-            PropertyDescriptor = propertyDescriptor;
+            _propertyDescriptor = propertyDescriptor;
             var order = (PropertyOrderAttribute)propertyDescriptor.Attributes[typeof(PropertyOrderAttribute)];
             PropertyOrder = order != null ? order.Order : int.MaxValue;
         }
@@ -25,26 +27,24 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         /// <summary>The object whose property this is (the grid's SelectedObject).</summary>
         public object Instance { get; private set; }
 
-        public PropertyDescriptor PropertyDescriptor { get; private set; }
-
         public string PropertyName
         {
-            get { return PropertyDescriptor.Name; }
+            get { return _propertyDescriptor.Name; }
         }
 
         public string DisplayName
         {
-            get { return PropertyDescriptor.DisplayName; }
+            get { return _propertyDescriptor.DisplayName; }
         }
 
         public string Description
         {
-            get { return PropertyDescriptor.Description; }
+            get { return _propertyDescriptor.Description; }
         }
 
         public string Category
         {
-            get { return PropertyDescriptor.Category; }
+            get { return _propertyDescriptor.Category; }
         }
 
         /// <summary>The PropertyOrderAttribute's order; properties without one come last.</summary>
@@ -52,33 +52,33 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
 
         public Type PropertyType
         {
-            get { return PropertyDescriptor.PropertyType; }
+            get { return _propertyDescriptor.PropertyType; }
         }
 
         public bool IsReadOnly
         {
-            get { return PropertyDescriptor.IsReadOnly; }
+            get { return _propertyDescriptor.IsReadOnly; }
         }
 
         /// <summary>True when a text can be turned into the property's type.</summary>
-        public bool CanEditAsText
+        internal bool CanEditAsText
         {
-            get { return PropertyType == typeof(string) || PropertyType == typeof(object) || PropertyDescriptor.Converter.CanConvertFrom(typeof(string)); }
+            get { return PropertyType == typeof(string) || PropertyType == typeof(object) || _propertyDescriptor.Converter.CanConvertFrom(typeof(string)); }
         }
 
         /// <summary>The property's value; a text set here is converted to the property's type (with the current culture).</summary>
         public object Value
         {
-            get { return PropertyDescriptor.GetValue(Instance); }
+            get { return _propertyDescriptor.GetValue(Instance); }
             set
             {
                 var text = value as string;
                 if (text != null && PropertyType != typeof(string) && PropertyType != typeof(object))
                 {
-                    value = PropertyDescriptor.Converter.ConvertFrom(null, CultureInfo.CurrentCulture, text);
+                    value = _propertyDescriptor.Converter.ConvertFrom(null, CultureInfo.CurrentCulture, text);
                 }
 
-                PropertyDescriptor.SetValue(Instance, value);
+                _propertyDescriptor.SetValue(Instance, value);
                 OnValueChanged();
             }
         }

@@ -121,7 +121,6 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
                 Container.RegisterTypeIfMissing<ISaveFileDialogService, TestFileDialogService>(ServiceLifetimeOption.Singleton);
                 Container.RegisterTypeIfMissing<IFolderDialogService, TestFolderDialogService>(ServiceLifetimeOption.Singleton);
                 Container.RegisterTypeIfMissing<IOverwriteFileDialogService, TestOverwriteFileDialogService>(ServiceLifetimeOption.Singleton);
-                Container.RegisterTypeIfMissing<IDispatcherService, TestDispatcherService>(ServiceLifetimeOption.Singleton);
                 Container.RegisterTypeIfMissing<IProgressBarService, TestProgressBarService>(ServiceLifetimeOption.Singleton);
                 base.ConfigureServices();
                 Container.RegisterTypeIfMissing<IPreferencesService, PreferencesService>(ServiceLifetimeOption.Singleton);
@@ -211,20 +210,6 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         public bool? ShowDialog()
         {
             return SelectedPath != null;
-        }
-    }
-
-    /// <summary>Runs on the calling thread, as the WPF dispatcher does when called from its own thread.</summary>
-    public class TestDispatcherService : IDispatcherService
-    {
-        public void Invoke(Action action)
-        {
-            action();
-        }
-
-        public bool CheckAccess()
-        {
-            return true;
         }
     }
 

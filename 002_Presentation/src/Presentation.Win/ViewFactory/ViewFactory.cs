@@ -1,7 +1,6 @@
 #region Using Directives
 
 using System;
-using System.Linq;
 using System.Reflection;
 using System.Windows;
 
@@ -70,13 +69,11 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
         /// <returns></returns>
         private object CreateViewInternal(ViewModelBase viewModel)
         {
-            // the view is XxxView beside XxxViewModel: in its namespace, else elsewhere in its assembly (e.g. ViewModels -> Views)
-            Type viewModelType = viewModel.GetType();
-            string viewName = viewModelType.Name.Replace("Model", string.Empty);
-            string viewId = viewModelType.Namespace + "." + viewName;
+            string viewId = viewModel.GetType().AssemblyQualifiedName;
             if (!string.IsNullOrEmpty(viewId))
             {
-                var viewType = viewModelType.Assembly.GetType(viewId) ?? viewModelType.Assembly.GetTypes().FirstOrDefault(x => x.Name == viewName);
+                viewId = viewId.Replace("Model", string.Empty);
+                var viewType = Type.GetType(viewId);
                 if (viewType == null)
                 {
                     throw new InvalidOperationException(string.Format("Cannot locate view :{0}", viewId));

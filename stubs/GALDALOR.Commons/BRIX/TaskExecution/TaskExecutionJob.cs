@@ -8,7 +8,7 @@ namespace GALDALOR.BRIX.TaskExecution
 {
     public enum TaskExecutionJobState
     {
-        NotStarted,
+        NotStarted, // a new job's state (the default): QueueJob queues only a job that is not queued or running
         Queued,
         Executing,
         Suspended,

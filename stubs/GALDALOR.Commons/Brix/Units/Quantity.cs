@@ -12,35 +12,36 @@ namespace GALDALOR.Brix.Units
     public class Quantity
     {
         // Exponents of m, kg, s, K.
+        private readonly int[] _dimensions;
+
         public Quantity(double value, params int[] dimensions)
         {
             Value = value;
-            Dimensions = Enumerable.Range(0, 4).Select(i => i < dimensions.Length ? dimensions[i] : 0).ToArray();
+            _dimensions = Enumerable.Range(0, 4).Select(i => i < dimensions.Length ? dimensions[i] : 0).ToArray();
         }
 
         public double Value { get; private set; }
-        public int[] Dimensions { get; private set; }
 
         public static IUnitSystem CurrentUnitSystem { get; set; }
 
         public Quantity Multiply(double f)
         {
-            return new Quantity(Value * f, Dimensions);
+            return new Quantity(Value * f, _dimensions);
         }
 
         public Quantity Pow(int n)
         {
-            return new Quantity(Math.Pow(Value, n), Dimensions.Select(d => d * n).ToArray());
+            return new Quantity(Math.Pow(Value, n), _dimensions.Select(d => d * n).ToArray());
         }
 
         public static Quantity operator *(Quantity a, Quantity b)
         {
-            return new Quantity(a.Value * b.Value, a.Dimensions.Zip(b.Dimensions, (x, y) => x + y).ToArray());
+            return new Quantity(a.Value * b.Value, a._dimensions.Zip(b._dimensions, (x, y) => x + y).ToArray());
         }
 
         public static Quantity operator /(Quantity a, Quantity b)
         {
-            return new Quantity(a.Value / b.Value, a.Dimensions.Zip(b.Dimensions, (x, y) => x - y).ToArray());
+            return new Quantity(a.Value / b.Value, a._dimensions.Zip(b._dimensions, (x, y) => x - y).ToArray());
         }
     }
 

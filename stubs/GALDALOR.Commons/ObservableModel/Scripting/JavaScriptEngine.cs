@@ -180,7 +180,7 @@ namespace GALDALOR.Commons.ObservableModel.Scripting
         /// Rewrites the dialect into JavaScript: @"..." becomes a JavaScript string, the identifier "this" becomes the bound job,
         /// and "X = new T(...)" at the start of a statement names the new object.
         /// </summary>
-        public static string Preprocess(string script)
+        private static string Preprocess(string script)
         {
             var sb = new StringBuilder(script.Length + 16);
             var statementStart = true;

@@ -1,7 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.Linq;
 
 namespace GALDALOR.Sesam.Manager.Task.Util
 {
@@ -86,49 +84,10 @@ namespace GALDALOR.Sesam.Manager.Task.Util
         /// <param name="process">The root of the process tree.</param>
         public static void KillRecursively(Process process)
         {
-            KillRecursively(process.Id);
-        }
-
-        private static void KillRecursively(int processId)
-        {
-            if (Environment.OSVersion.Platform != PlatformID.Unix)
+            using (Process taskkill = Process.Start(new ProcessStartInfo("taskkill", "/T /F /PID " + process.Id) { CreateNoWindow = true, UseShellExecute = false }))
             {
-                using (Process taskkill = Process.Start(new ProcessStartInfo("taskkill", "/T /F /PID " + processId) { CreateNoWindow = true, UseShellExecute = false }))
-                {
-                    taskkill.WaitForExit();
-                }
-
-                return;
+                taskkill.WaitForExit();
             }
-
-            // the children are listed before the parent is killed (/proc/<pid>/stat reads "pid (name) state ppid ...")
-            var children = Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(d => d.All(char.IsDigit)).Where(d =>
-            {
-                try
-                {
-                    string stat = File.ReadAllText("/proc/" + d + "/stat");
-                    return stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1] == processId.ToString();
-                }
-                catch (IOException)
-                {
-                    return false;
-                }
-            }).Select(int.Parse).ToList();
-
-            try
-            {
-                Process.GetProcessById(processId).Kill();
-            }
-            catch (ArgumentException)
-            {
-                // already gone
-            }
-            catch (InvalidOperationException)
-            {
-                // already exited
-            }
-
-            children.ForEach(KillRecursively);
         }
     }
 }

@@ -8,7 +8,6 @@ namespace GALDALOR.BRIX.Rules.ExpressionParsing.JavaScript
     {
         public enum StringUnquotingOptions
         {
-            None,
             JavaScript
         }
 
