@@ -10,23 +10,21 @@ namespace GALDALOR.Sesam.Manager.Tests.Common
     [Collection("Model")]
     public class RecentFileManagerTests
     {
-
         [Fact]
         public void RecentFilesArePersistedAndReadBackNewestFirstAtMostFive()
         {
             var tag = Guid.NewGuid().ToString();
-            var manager = new RecentFileManager(new XmlRecentFilesDataContext());
-            for (var i = 1; i <= 6; i++)
+            var dataContext = new XmlRecentFilesDataContext();
+            // earlier uses, whole minutes apart (the file keeps seconds), not added in their order
+            foreach (var i in new[] { 3, 1, 5, 2, 6, 4 })
             {
-                manager.AddRecentFile(tag, "/jobs/job" + i + ".smproj");
+                dataContext.AddRecentFile(tag, new RecentFile("/jobs/job" + i + ".smproj", new DateTime(2020, 1, 1, 12, i, 0)));
             }
 
-            manager.AddRecentFile(tag, "/JOBS/job2.smproj");
+            new RecentFileManager(dataContext).AddRecentFile(tag, "/JOBS/job5.smproj");
 
-            Assert.Equal("/JOBS/job2.smproj", manager.GetMostRecentFile(tag).Path);
             var readBack = new RecentFileManager(new XmlRecentFilesDataContext()).GetRecentFiles(tag).Select(f => f.Path);
-            Assert.Equal(new[] { "/JOBS/job2.smproj", "/jobs/job3.smproj", "/jobs/job4.smproj", "/jobs/job5.smproj", "/jobs/job6.smproj" },
-                         readBack.OrderBy(p => p.ToLowerInvariant()).ToArray());
+            Assert.Equal(new[] { "/JOBS/job5.smproj", "/jobs/job6.smproj", "/jobs/job4.smproj", "/jobs/job3.smproj", "/jobs/job2.smproj" }, readBack);
         }
 
         [Fact]

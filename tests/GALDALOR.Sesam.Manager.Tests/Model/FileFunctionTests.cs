@@ -43,11 +43,13 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             var job = _fixture.CreateJob();
             Write(job, "_repository/T1.FEM");
             Write(job, "_repository/T2.FEM");
+            Write(job, "_repository/RT3.FEM");
             Write(job, "_repository/notes.txt");
 
-            Run(job, "Copy(@\"_repository\\T#.FEM\", @\"Results\\RT#.FEM\");\r\nMove(@\"_repository\\notes.txt\", @\"Docs\\readme.txt\");\r\nDelete(@\"_repository\\*.FEM\");");
+            // T# to RT# puts the prefix before each name; RT# to T# takes it off
+            Run(job, "Copy(@\"_repository\\T#.FEM\", @\"Results\\RT#.FEM\");\r\nCopy(@\"_repository\\RT#.FEM\", @\"Results\\T#.FEM\");\r\nMove(@\"_repository\\notes.txt\", @\"Docs\\readme.txt\");\r\nDelete(@\"_repository\\*.FEM\");");
 
-            Assert.Equal(new[] { "RT1.FEM", "RT2.FEM" }, Files(job, "Results"));
+            Assert.Equal(new[] { "RT1.FEM", "RT2.FEM", "T3.FEM" }, Files(job, "Results"));
             Assert.Equal(new[] { "readme.txt" }, Files(job, "Docs"));
             Assert.Empty(Files(job, "_repository"));
         }
@@ -56,7 +58,9 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         public void AMinimumCreationTimeLeavesOutOlderFiles()
         {
             var job = _fixture.CreateJob();
-            File.SetLastWriteTime(Write(job, "in/old.LIS"), new DateTime(2001, 1, 1));
+            var old = Write(job, "in/old.LIS");
+            File.SetCreationTime(old, new DateTime(2001, 1, 1));
+            File.SetLastWriteTime(old, new DateTime(2001, 1, 1));
             Write(job, "in/new.LIS");
 
             Run(job, "Copy(\"in\", \"out\", \"2010-01-01 00:00:00\");");

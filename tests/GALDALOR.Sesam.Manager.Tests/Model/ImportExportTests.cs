@@ -49,6 +49,9 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         public void ExportedJsImportedIntoANewJobGivesTheSameActivitiesAndProperties()
         {
             var source = CreateSourceJob();
+            var sestra = source.GetAllActivityProperties(a => a).OfType<SestraActivity>().Single();
+            sestra.AnalysisType = SestraAnalysisType.UserDefined;
+            sestra.CmdInputFile = Path.Combine(source.Workspace, "sestra.inp");
             var file = TempFile(".js");
             _service.ExportJs(file, source);
             Assert.StartsWith("// Exported using: Sesam Manager V", File.ReadAllText(file));
@@ -60,6 +63,8 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             Assert.Equal("source job", target.Description);
             Assert.Equal(Path.Combine(target.Workspace, "Sequence1", "GeniEActivity1"),
                          target.GetAllActivityProperties(a => a).OfType<GeniEActivity>().Single().Workspace.TrimEnd(Path.DirectorySeparatorChar));
+            var imported = target.GetAllActivityProperties(a => a).OfType<SestraActivity>().Single();
+            Assert.Equal(new object[] { SestraAnalysisType.UserDefined, Path.Combine(target.Workspace, "sestra.inp") }, new object[] { imported.AnalysisType, imported.CmdInputFile });
         }
 
         [Fact]

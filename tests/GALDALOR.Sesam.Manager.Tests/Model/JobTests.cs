@@ -36,14 +36,14 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         public void ScriptCreateJobTakesTheNextFreeJobNumberAndRunsTheRestInTheNewJob()
         {
             string error;
-            var expected = Path.GetFileNameWithoutExtension(JobManager.GetNewWorkflowFile());
+            _fixture.JobManager.CreateJob("Job1");
 
             Assert.True(ScriptManager.Execute(JobManager.GlobalId, "CreateJob();\r\nthis.Description = \"from script\";", out error), error);
 
             var job = _fixture.JobManager.CurrentJob;
-            Assert.Equal(expected, job.Name);
+            Assert.Equal("Job2", job.Name);
             Assert.Equal("from script", job.Description);
-            Assert.True(File.Exists(Path.Combine(job.Workspace, expected + ".js")));
+            Assert.True(File.Exists(Path.Combine(job.Workspace, "Job2.js")));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
     {
         public ModelFixture()
         {
-            Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SesamModelTests", Path.GetRandomFileName())).FullName;
+            Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SesamModelTests" + Path.GetRandomFileName())).FullName;
             // %APPDATA% (options and recent-job file, recent files) goes to the temp folder.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Root, "AppData")).FullName);
             // The installed Sesam programs: each SesamProgram stand-in copy (<Name>.exe) found in the test output.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -63,25 +64,22 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         public void AbortStopsTheRunningProgram()
         {
             var job = _fixture.CreateJob("Run");
-            var sestra = AddSestra(job, "Sestra1", "WAIT 5");
-            var watch = Stopwatch.StartNew();
-            bool started = false;
+            var sestra = AddSestra(job, "Sestra1", "WRITE started.txt", "WAIT 3");
 
+            // aborted once the program runs (it has written started.txt and waits)
             var task = Run(sestra, t =>
             {
-                started = started || (t.Message ?? string.Empty).Contains("starting Sestra");
-                if (started && watch.Elapsed > TimeSpan.FromSeconds(1))
+                if (File.Exists(Path.Combine(sestra.Workspace, "started.txt")))
                 {
                     t.Abort();
                 }
             });
 
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), "The run went on after the abort.");
             Assert.Equal(TaskStatus.Aborted, task.Status);
             Assert.Equal(RunningStatus.Failed, sestra.Status);
             Assert.Equal("The activity run is aborted.", _fixture.Resolve<IMessageListCache>().GetMessages(job.Uid).Last().Description);
             // a program left running would write its listing when its WAIT ends
-            Thread.Sleep(TimeSpan.FromSeconds(9) - watch.Elapsed);
+            Thread.Sleep(TimeSpan.FromSeconds(4));
             Assert.False(File.Exists(Path.Combine(sestra.Workspace, "SESTRA.LIS")));
         }
 
@@ -91,10 +89,22 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             var job = _fixture.CreateJob("Run");
             var first = AddSestra(job, "Sestra1", "WRITE R1.SIN");
             var second = AddSestra(job, "Sestra2", "ITOP 2", "WRITE R2.SIN");
+            var started = new List<string>();
+            foreach (var activity in new[] { first, second })
+            {
+                activity.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == "Status" && ((Activity)s).Status == RunningStatus.Running)
+                    {
+                        started.Add(((Activity)s).Name);
+                    }
+                };
+            }
 
             var task = Run(job);
 
             Assert.Equal(TaskStatus.Completed, task.Status);
+            Assert.Equal(new[] { "Sestra1", "Sestra2" }, started);
             Assert.Equal(RunningStatus.Completed, first.Status);
             Assert.Equal(RunningStatus.Completed, second.Status);
             Assert.True(File.Exists(Path.Combine(job.Workspace, "_repository", "R1.SIN")));

@@ -4,7 +4,6 @@ using System.Linq;
 using GALDALOR.Sesam.Manager.Common;
 using GALDALOR.Sesam.Manager.Model;
 using GALDALOR.Sesam.Manager.Model.Activities;
-using GALDALOR.Sesam.Manager.Model.JobComment;
 using GALDALOR.Sesam.Manager.Model.Messages;
 using Xunit;
 
@@ -80,17 +79,15 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         public void SubmittedCommentsAreSavedWithTheJob()
         {
             var job = _fixture.CreateJob();
-            var cache = _fixture.Resolve<IJobCommentCache>();
             Job changed = null;
             var token = _fixture.Resolve<IEventAggregator>().Subscribe<JobCommentsChangedMessage>(m => changed = m.Job, true);
 
-            cache.UpdateCommentCache(job.Uid, job.Comments);
             job.Comments = "Checked by QA";
-            cache.RemoveCommentCache(job.Uid);
             _fixture.Resolve<IEventAggregator>().Unsubscribe(token);
 
             Assert.Same(job, changed);
-            Assert.Equal("Checked by QA", Reopen(job).Comments);
+            _fixture.JobManager.SaveJob(job);
+            Assert.Contains("<Comments>Checked by QA</Comments>", File.ReadAllText(job.WorkflowFile));
         }
 
         [Fact]

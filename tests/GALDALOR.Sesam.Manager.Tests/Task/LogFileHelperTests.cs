@@ -5,13 +5,18 @@ using Xunit;
 
 namespace GALDALOR.Sesam.Manager.Tests.Task
 {
-    public class LogFileHelperTests
+    public class LogFileHelperTests : IDisposable
     {
-        private static string WriteLog(params string[] lines)
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "SesamLog" + Path.GetRandomFileName())).FullName;
+
+        public void Dispose()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "SesamLog", Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            var path = Path.Combine(dir, "SESTRA.LIS");
+            Directory.Delete(_dir, true);
+        }
+
+        private string WriteLog(params string[] lines)
+        {
+            var path = Path.Combine(_dir, "SESTRA.LIS");
             File.WriteAllLines(path, lines);
             return path;
         }
@@ -28,8 +33,10 @@ namespace GALDALOR.Sesam.Manager.Tests.Task
         [Fact]
         public void ErrorCountsAndAMissingLogAreNoErrors()
         {
-            LogFileHelper.ReportErrors(WriteLog("0 ERRORS, 2 WARNINGS", "ERROR-free run"));
-            LogFileHelper.ReportErrors(Path.Combine(Path.GetTempPath(), "SesamLog", Path.GetRandomFileName(), "SESTRA.LIS"));
+            var log = WriteLog("0 ERRORS, 2 WARNINGS", "ERROR-free run");
+
+            Assert.Null(Record.Exception(() => LogFileHelper.ReportErrors(log)));
+            Assert.Null(Record.Exception(() => LogFileHelper.ReportErrors(Path.Combine(_dir, "missing", "SESTRA.LIS"))));
         }
     }
 }
