@@ -188,8 +188,17 @@ namespace GALDALOR.Sesam.Manager.Presentation.Core
 
         public T ShowTool<T>() where T : IToolViewModel
         {
-            var inst = _viewModelFactory.CreateViewModel(typeof(T));
-            return (T)inst;
+            var inst = _tools.OfType<T>().FirstOrDefault();
+            if (inst == null)
+            {
+                inst = (T)_viewModelFactory.CreateViewModel(typeof(T));
+                Tools.Add(inst);
+            }
+
+            if (DockSite.ToolWindows.Contains(inst.Uid))
+                DockSite.ToolWindows[inst.Uid].Activate();
+
+            return inst;
         }
 
         public IEnumerable<IContentViewModel> GetDefaultViews()
