@@ -120,7 +120,7 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Core
         {
             Parameter component = _parameters.FirstOrDefault(x => x.Name.Equals(item.Name, StringComparison.InvariantCultureIgnoreCase));
 
-            return component == null || _parameters.Remove(component);
+            return component != null && _parameters.Remove(component);
         }
 
         /// <summary>
