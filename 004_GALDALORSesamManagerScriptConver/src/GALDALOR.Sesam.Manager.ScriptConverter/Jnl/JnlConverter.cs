@@ -19,6 +19,11 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Jnl
         /// </summary>
         private readonly string[] _allowedCommands = { "FILE ", "PROJECT ", "RUN ", "SET ", "HELP ", "EXIT", "%", "@" };
 
+        /// <summary>
+        /// The nested files currently being converted.
+        /// </summary>
+        private readonly HashSet<string> _nestedInProgress = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
         #endregion
 
         #region Constructors
@@ -137,9 +142,8 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Jnl
 
                 if (previous != null && !previous.StartsWith("%"))
                 {
-                    result.Remove(previous);
                     var newStatement = previous + " ||" + statement;
-                    result.Add(newStatement);
+                    result[result.Count - 1] = newStatement;
                 }
                 else
                 {
@@ -174,15 +178,27 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Jnl
                 return new[] { GenerateCommentBehavior(string.Format("Invalid: @{0} - The nested file, {0}, does not exist.", filename)) };
             }
 
-            var content = File.ReadAllText(nest.FullName);
-
-            if (nest.Directory != null)
+            if (!_nestedInProgress.Add(nest.FullName))
             {
-                var nestedRootPath = nest.Directory.FullName;
-                return ConvertToBehavior(content, nestedRootPath);
+                return new[] { GenerateCommentBehavior(string.Format("Invalid: @{0} - The nested file, {0}, is already being imported.", filename)) };
             }
 
-            return ConvertToBehavior(content, rootpath);
+            try
+            {
+                var content = File.ReadAllText(nest.FullName);
+
+                if (nest.Directory != null)
+                {
+                    var nestedRootPath = nest.Directory.FullName;
+                    return ConvertToBehavior(content, nestedRootPath);
+                }
+
+                return ConvertToBehavior(content, rootpath);
+            }
+            finally
+            {
+                _nestedInProgress.Remove(nest.FullName);
+            }
         }
 
         /// <summary>
