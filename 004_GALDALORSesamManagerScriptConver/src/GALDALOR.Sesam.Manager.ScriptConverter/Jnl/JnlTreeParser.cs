@@ -122,6 +122,11 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Jnl
                     }
 
                     owner = owner.NextLevel.First(x => x.Value.ToString().Equals(parts[i], caseSensitive));
+
+                    if (i == parts.Length - 1 && owner.MatchedBehavior == null)
+                    {
+                        owner.MatchedBehavior = item;
+                    }
                 }
             }
         }
@@ -174,11 +179,11 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Jnl
             for (var i = 0; i < parts.Length; i++)
             {
                 var part = parts[i];
-                var components = part.Split(new[] { '-' });
 
                 if (validNode != null && validNode.NextLevel != null)
                 {
                     part = part.TrimStart(new[] { '|' });
+                    var components = part.Split(new[] { '-' });
                     var nodes = validNode.NextLevel.Where(x =>
                                                    {
                                                        var isMatch = true;
@@ -219,6 +224,11 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Jnl
 
                     if (i == parts.Length - 1)
                     {
+                        if (validNode.MatchedBehavior == null)
+                        {
+                            throw new InvalidKeywordException(Helper.FormStatements(parts, i, "||"), part, nodes.Count);
+                        }
+
                         b = validNode.MatchedBehavior.Clone() as Behavior;
                     }
 
