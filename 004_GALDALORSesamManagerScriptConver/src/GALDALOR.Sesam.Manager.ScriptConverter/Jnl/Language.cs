@@ -71,7 +71,7 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Core
         /// </returns>
         public int GetHashCode(Language obj)
         {
-            return obj.LanguageName.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.LanguageName);
         }
 
         #endregion
