@@ -41,7 +41,7 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Core
 
         public int GetHashCode(Behavior obj)
         {
-            return obj.Verb.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(obj.Verb);
         }
 
         public void Parse(string input)
@@ -102,7 +102,7 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Core
                         StringSplitOptions.RemoveEmptyEntries);
                     reference.Parameters = Helper.ParseJsonObject(refParam);
                     References.Add(refName, reference);
-                    input = match.Result("");
+                    input = input.Replace(match.Value, string.Empty);
                 }
                 else
                 {
