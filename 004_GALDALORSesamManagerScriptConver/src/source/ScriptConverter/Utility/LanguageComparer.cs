@@ -14,7 +14,7 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Utility
 
         public int GetHashCode(Language obj)
         {
-            return obj.LanguageName.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(obj.LanguageName);
         }
     }
 }
