@@ -130,6 +130,7 @@ namespace GALDALOR.Sesam.Manager.Model
             element.Add(new XElement("LengthUnit", Length));
             element.Add(new XElement("DefaultProgramVersion", DefaultProgramVersion));
             element.Add(new XElement("NumberOfProcessors", NumberOfProcessors));
+            element.Add(new XElement("ExecutionTimeoutOn", ExecutionTimeoutOn));
             return element;
         }
 
@@ -149,7 +150,8 @@ namespace GALDALOR.Sesam.Manager.Model
                 Temperature = GetValueFromXml(element.Element("TemperatureUnit"), Default.Temperature),
                 Length= GetValueFromXml(element.Element("LengthUnit"), Default.Length),
                 DefaultProgramVersion= GetValueFromXml(element.Element("DefaultProgramVersion"), Default.DefaultProgramVersion),
-                NumberOfProcessors= GetValueFromXml(element.Element("NumberOfProcessors"), Default.NumberOfProcessors)
+                NumberOfProcessors= GetValueFromXml(element.Element("NumberOfProcessors"), Default.NumberOfProcessors),
+                ExecutionTimeoutOn= GetValueFromXml(element.Element("ExecutionTimeoutOn"), Default.ExecutionTimeoutOn)
             };
            
 
