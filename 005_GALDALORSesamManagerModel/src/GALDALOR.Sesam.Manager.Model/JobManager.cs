@@ -207,7 +207,7 @@ namespace GALDALOR.Sesam.Manager.Model
 
             var job = OpenedJobs.FirstOrDefault(x => x.Uid == jobUid && String.Compare(x.WorkflowFile, newWorkflowFile, StringComparison.OrdinalIgnoreCase) == 0) ??
                       _dataContext.OpenJob(newWorkflowFile, true);
-            if (!string.IsNullOrWhiteSpace(job.Repository))
+            if (job != null && !string.IsNullOrWhiteSpace(job.Repository))
             {
                 IOHelper.EnsureFolderExists(job.Repository);
             }
