@@ -110,13 +110,19 @@ namespace GALDALOR.Sesam.Manager.Model.Utilities
                 string rootFolder = GetRootPath(activity);
 
                 // Suppress notifying the property change temporarily.
-                job.BeginInit();
+                if (job != null)
+                {
+                    job.BeginInit();
+                }
                 foreach (string propertyName in PropertyList)
                 {
                     ConvertPath(activity, propertyName, rootFolder);
                 }
                 // Resume notifying behaviour.
-                job.EndInit();
+                if (job != null)
+                {
+                    job.EndInit();
+                }
             }
 
             CompositeActivity composite = activity as CompositeActivity;
@@ -190,7 +196,7 @@ namespace GALDALOR.Sesam.Manager.Model.Utilities
                 // Make a copy before accessing it.
                 var oldWorkspace = job.PreviousWorkspace;
 
-                if (job.Workspace != null && !string.IsNullOrWhiteSpace(oldWorkspace) && !path.StartsWith(job.Workspace, StringComparison.OrdinalIgnoreCase))
+                if (job.Workspace != null && !string.IsNullOrWhiteSpace(oldWorkspace) && path != null && !path.StartsWith(job.Workspace, StringComparison.OrdinalIgnoreCase))
                 {
                     if (!string.IsNullOrWhiteSpace(path) && path.StartsWith(oldWorkspace))
                     {
