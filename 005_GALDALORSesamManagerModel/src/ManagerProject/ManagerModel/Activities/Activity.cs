@@ -331,7 +331,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 
                 // Job.IsInitializing will be set after suspendUndo block completed if it is being loaded.
                 // Job.IsInitializing will be set after Activity initialized if it is created.
-                if (!job.IsInitializing || Path.IsPathRooted(newWorkspace))
+                if ((job != null && !job.IsInitializing) || Path.IsPathRooted(newWorkspace))
                 {
                     // Ensure that target folder exists
                     IOHelper.EnsureFolderExists(di.FullName);
@@ -699,7 +699,7 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
             Messages.Add(message);
 
             IMessageListCache cache = ServiceContainer.Current.TryResolve<IMessageListCache>();
-            if (cache != null)
+            if (cache != null && FindJob() != null)
             {
                 cache.WriteMessage(FindJob().Uid, new MessageItem { Description = message, Source = Name, Type = MessageType.Message });
             }
