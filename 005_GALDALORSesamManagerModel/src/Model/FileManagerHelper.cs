@@ -98,7 +98,7 @@ namespace GALDALOR.Sesam.Manager.Model
             // 如果 目的规则以 源规则结尾， 则截取目的规则的前半段，作为目的文件名的前缀
             if (destPattern.EndsWith(sourcePattern, StringComparison.OrdinalIgnoreCase))
             {
-                var index = destPattern.IndexOf(sourcePattern, StringComparison.OrdinalIgnoreCase);
+                var index = destPattern.Length - sourcePattern.Length;
                 var prefix = destPattern.Substring(0, index);
 
                 return prefix + sourceFileName;
@@ -108,7 +108,7 @@ namespace GALDALOR.Sesam.Manager.Model
             if (sourcePattern.EndsWith(destPattern, StringComparison.OrdinalIgnoreCase))
             {
                 // 目的规则在源规则结尾的位置
-                var pos = sourcePattern.IndexOf(destPattern, StringComparison.OrdinalIgnoreCase);
+                var pos = sourcePattern.Length - destPattern.Length;
                 // 构造正则表达式：源规则的前缀部分 + 目的规则（分组）
                 var replaceStr = string.Format(@"^{0}({1})$", sourcePattern.Substring(0, pos), destPattern)
                     .Replace("?", @".{1}").Replace("*", @".*").Replace("#", @"\d{1,}");
