@@ -217,7 +217,7 @@ namespace GALDALOR.Sesam.Manager.Model
                 int i = 0;
                 do
                 {
-                    if (this.FileGroups[i].Path.Contains(t))
+                    if (i < this.FileGroups.Count && (this.FileGroups[i].Path == t || this.FileGroups[i].Path.StartsWith(t + @"\", StringComparison.Ordinal)))
                     {
                         this.FileGroups.Remove(this.FileGroups[i]);
                     }
@@ -271,14 +271,14 @@ namespace GALDALOR.Sesam.Manager.Model
 
         public void CleanFileGroup(string path, string[] extensions)
         {
-            List<SesamFileGroup> fileGroups = this.FileGroups.Where(fg => fg.Path.StartsWith(path, StringComparison.OrdinalIgnoreCase)).ToList();
+            List<SesamFileGroup> fileGroups = this.FileGroups.Where(fg => fg.Path.Equals(path, StringComparison.OrdinalIgnoreCase) || fg.Path.StartsWith(path + @"\", StringComparison.OrdinalIgnoreCase)).ToList();
 
             this.CleanGroups(fileGroups, extensions);
         }
 
         public void DeleteFileGroup(string path)
         {
-            List<SesamFileGroup> fileGroups = this.FileGroups.Where(fg => fg.Path.StartsWith(path, StringComparison.OrdinalIgnoreCase)).ToList();
+            List<SesamFileGroup> fileGroups = this.FileGroups.Where(fg => fg.Path.Equals(path, StringComparison.OrdinalIgnoreCase) || fg.Path.StartsWith(path + @"\", StringComparison.OrdinalIgnoreCase)).ToList();
             this.DeleteGroups(fileGroups);
         }
 
@@ -297,7 +297,7 @@ namespace GALDALOR.Sesam.Manager.Model
                                        g.DeleteFiles();
                                    }
                                });
-            this.FileGroups.RemoveAll(g => g.IsLogical);
+            this.FileGroups.RemoveAll(g => g.IsLogical && groups.Contains(g));
         }
 
         [XmlElement("SesamFileGroup")]
