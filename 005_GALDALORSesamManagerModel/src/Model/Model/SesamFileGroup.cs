@@ -36,7 +36,7 @@ namespace GALDALOR.Sesam.Manager.Model
 
         public void Add(string name)
         {
-            this.Files.Add(new SesamFile(name, null));
+            this.Files.Add(new SesamFile(name, this.Folder));
         }
 
         public void Add(SesamFile sesamFile)
