@@ -191,7 +191,7 @@ namespace GALDALOR.Sesam.Manager.Model.Script
         {
             const string blockCommentPattern = @"/\*(.*?)\*/";
             const string lineCommentPattern = @"//(.*?)(\r?\n|$)";
-            const string stringPattern = @"""((\\[^\n]|[^""\n])*)""";
+            const string stringPattern = @"""((\\[^\n]|[^""\n])*)""|'((\\[^\n]|[^'\n])*)'";
             const string verbatimStringPattern = @"@(""[^""]*"")+";
             const RegexOptions options = RegexOptions.Singleline;
             string pattern = blockCommentPattern + "|" + lineCommentPattern + "|" + stringPattern + "|" + verbatimStringPattern;
@@ -231,7 +231,7 @@ namespace GALDALOR.Sesam.Manager.Model.Script
         {
             var scriptBlocks = new List<ScriptBlock>();
             var script = RemoveComments(command).Trim();
-            var splittedLines = script.Split(JsNewLineDelimiter.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            var splittedLines = SplitStatements(script);
             var currentCommonScripts = string.Empty;
             foreach (var part in splittedLines)
             {
@@ -263,6 +263,43 @@ namespace GALDALOR.Sesam.Manager.Model.Script
             }
             script = string.Empty;
 
+        }
+
+        private static string[] SplitStatements(string script)
+        {
+            var parts = new List<string>();
+            var start = 0;
+            var quote = '\0';
+            for (var i = 0; i < script.Length; i++)
+            {
+                var c = script[i];
+                if (c == '\n')
+                {
+                    quote = '\0';
+                }
+                else if (quote != '\0')
+                {
+                    if (c == '\\')
+                    {
+                        i++;
+                    }
+                    else if (c == quote)
+                    {
+                        quote = '\0';
+                    }
+                }
+                else if (c == '"' || c == '\'')
+                {
+                    quote = c;
+                }
+                else if (c == JsNewLineDelimiter[0])
+                {
+                    parts.Add(script.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(script.Substring(start));
+            return parts.Where(p => p.Length > 0).ToArray();
         }
     }
 }
