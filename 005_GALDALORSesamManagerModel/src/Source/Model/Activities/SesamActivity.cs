@@ -890,7 +890,8 @@ namespace GALDALOR.Sesam.Manager.Model.Activities
 			SesamActivity activity, ObservablePropertyChangedEventArgs e)
 		{
 			if (!string.IsNullOrWhiteSpace(activity.CmdInputFile)
-			    && !File.Exists(activity.CmdInputFile))
+			    && !File.Exists(activity.CmdInputFile)
+			    && activity.FindJob() != null)
 			{
 				activity.GetService<IMessageListCache>().WriteMessage(
 					activity.FindJob().Uid,
