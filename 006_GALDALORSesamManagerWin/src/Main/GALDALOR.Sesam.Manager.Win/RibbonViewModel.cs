@@ -709,6 +709,11 @@ namespace GALDALOR.Sesam.Manager.Win
 
                 // Always dismiss the progress bar when done.
                 progressBar.Dismiss();
+
+                if (e.Error != null)
+                {
+                    _messageBoxService.Show(string.Format("Export '{0}' failed.\r\nDetails:\r\n{1}", zipFile, e.Error.Message), ExportZipTitle, MessageBoxButtons.Ok, MessageBoxIcon.Error);
+                }
             };
 
             backgroundWorker.RunWorkerAsync();
