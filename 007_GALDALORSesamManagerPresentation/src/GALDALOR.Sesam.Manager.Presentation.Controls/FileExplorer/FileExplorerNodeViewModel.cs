@@ -40,6 +40,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             set
             {
                 SetValue(ref _isExpanded, value, () => IsExpanded);
+                RaisePropertyChanged(() => IconPath);
             }
         }
         public bool? IsChecked
