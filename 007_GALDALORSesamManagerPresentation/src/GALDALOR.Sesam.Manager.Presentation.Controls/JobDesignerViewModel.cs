@@ -93,7 +93,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 
         public Activity SelectedActivity
         {
-            get { return RootNode.Find(x => x.IsSelected).Activity; }
+            get { return RootNode.Find(x => x.IsSelected)?.Activity; }
         }
 
         #endregion
@@ -240,7 +240,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
         {
             if (source == null) throw new ArgumentNullException("source");
             ActivityViewModel result = source.FirstOrDefault(predicate);
-            if (result == null)
+            if (result == null && source.Any())
                 result = source.SelectMany(x => x.Children).Find(predicate);
             return result;
         }

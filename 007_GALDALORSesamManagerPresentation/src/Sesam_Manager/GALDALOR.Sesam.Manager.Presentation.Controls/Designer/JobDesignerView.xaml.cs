@@ -87,7 +87,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             if (vm == null)
                 return;
 
-            if (vm.SelectedItem.CanDelete())
+            if (vm.SelectedItem != null && vm.SelectedItem.CanDelete())
                 vm.SelectedItem.Delete();
         }
 
