@@ -107,11 +107,12 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
                 return;
             }
             var destFile = System.IO.Path.Combine(Owner.Workspace, FileName);
-            if (System.IO.File.Exists(Path))
+            if (System.IO.File.Exists(FullPath))
             {
-                bool isCopied = Owner.CopyAttachmentTo(Path, destFile);
+                bool isCopied = Owner.CopyAttachmentTo(FullPath, destFile);
                 if (isCopied)
                 {
+                    Owner.Attachments.Remove(Path);
                     _path = destFile;
                 }
                 RaisePropertyChanged(() => IsLocal);
