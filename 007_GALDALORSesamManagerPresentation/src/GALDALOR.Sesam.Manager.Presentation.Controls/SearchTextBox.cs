@@ -229,8 +229,12 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 				listBox.Items.Add(noResultsAvailable);
 			}
 			Point topLeftPopupScreen = this.PointToScreen(new Point(0, 0)); //top/left of the textbox to place the popup
+			PresentationSource presentationSource = PresentationSource.FromVisual(this);
+			if (presentationSource != null && presentationSource.CompositionTarget != null)
+				topLeftPopupScreen = presentationSource.CompositionTarget.TransformFromDevice.Transform(topLeftPopupScreen);
 			// Limit the popup height so it will fit under the object, and not force them to the top. Ie. set it to the room left to the screen after popup placed
-			popUp.MaxHeight = System.Windows.SystemParameters.FullPrimaryScreenHeight - topLeftPopupScreen.Y - this.ActualHeight;
+			double roomBelow = System.Windows.SystemParameters.FullPrimaryScreenHeight - topLeftPopupScreen.Y - this.ActualHeight;
+			popUp.MaxHeight = roomBelow > 0 ? roomBelow : double.PositiveInfinity;
 			popUp.Child = listBox;
 			popUp.IsOpen = true;
 		}
