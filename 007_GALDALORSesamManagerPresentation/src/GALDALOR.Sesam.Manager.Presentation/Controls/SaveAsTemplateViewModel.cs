@@ -111,7 +111,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             {
                 errors.Add( "- New instance name should not be empty." );
             }
-            if ( !Regex.IsMatch( NewInstanceName, @"^[_a-zA-Z]\w{0,29}$" ) )
+            if ( !Regex.IsMatch( NewInstanceName ?? string.Empty, @"^[_a-zA-Z]\w{0,29}$" ) )
             {
                 errors.Add( "- New instance name should only contains alphabets, digits and underscores." );
                 errors.Add( "- New instance name should not start with digits." );
