@@ -150,7 +150,10 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
                 bool? dialogResult = _saveFileDialogService.ShowDialog();
                 if ( dialogResult == true )
                 {
-                    SaveFile( _saveFileDialogService.FileName, _content );
+                    if ( !SaveFile( _saveFileDialogService.FileName, _content ) )
+                    {
+                        return false;
+                    }
                     if ( _scriptType == ScriptType.PreExecute )
                     {
                         _activity.PreExecuteScript = _saveFileDialogService.FileName;
@@ -164,7 +167,10 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
                 }
                 return false;
             }
-            SaveFile( ScriptFilePath, _content );
+            if ( !SaveFile( ScriptFilePath, _content ) )
+            {
+                return false;
+            }
             IsDirty = false;
             return true;
         }
@@ -174,7 +180,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             return string.Format("{0}_{1}", _activity.Name, _scriptType == ScriptType.PreExecute ? "pre" : "post");
         }
 
-        private void SaveFile( string fileName, string content )
+        private bool SaveFile( string fileName, string content )
         {
             try
             {
@@ -187,11 +193,13 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
                     }
                 }
                 File.WriteAllText( fileName, content );
+                return true;
             }
             catch ( Exception e )
             {
                 string errors = string.Format( "Error occurs when saving the changes to '{0}'. \r\n\r\nDetails:\r\n{1}", fileName, e.Message );
                 _messageBoxService.Show( errors, "Save changes", MessageBoxButtons.OK, MessageBoxIcon.Error );
+                return false;
             }
         }
     }
