@@ -51,6 +51,8 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             var listBox = sender as ListBox;
             if (listBox == null)
                 return;
+            if (e.AddedItems.Count == 0)
+                return;
             var name = listBox.Name;
 
             if (name != LbControlFlows.Name)
