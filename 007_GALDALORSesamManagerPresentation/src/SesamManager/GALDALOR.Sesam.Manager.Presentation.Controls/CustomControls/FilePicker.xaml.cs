@@ -156,7 +156,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
             if (filePicker != null)
             {
                 string newFileName = dependencyPropertyChangedEventArgs.NewValue as string;
-                if (!string.IsNullOrWhiteSpace(newFileName)
+                if (!string.IsNullOrWhiteSpace(newFileName) && filePicker.ControlEnabled == FilePickerEnableOption.All
                     || (filePicker.ControlEnabled & FilePickerEnableOption.EditBtn) == FilePickerEnableOption.EditBtn &&
                     filePicker.ControlEnabled != FilePickerEnableOption.All)
                 {
