@@ -216,7 +216,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
                     return;
 
                 var treeViewItem = FindVisualNode<TreeViewItem>(e.OriginalSource as DependencyObject);
-                if (treeViewItem.DataContext is ActivityViewModel)
+                if (treeViewItem?.DataContext is ActivityViewModel)
                 {
                     var validatedTarget = treeViewItem.DataContext as ActivityViewModel;
                     if (validatedTarget.Activity is CompositeActivity)
@@ -242,7 +242,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
                     return;
 
                 var treeViewItem = FindVisualNode<TreeViewItem>(e.OriginalSource as DependencyObject);
-                if (!(treeViewItem.DataContext is ActivityViewModel))
+                if (treeViewItem == null || !(treeViewItem.DataContext is ActivityViewModel))
                     return;
 
                 var validatedTarget = treeViewItem.DataContext as ActivityViewModel;
