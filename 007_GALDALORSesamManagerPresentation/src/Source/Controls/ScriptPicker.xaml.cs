@@ -96,7 +96,7 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 		{
 			var optionsService = ServiceContainer.Current.Resolve<IOptionsService>();
 			var activity = GetActivity(this);
-			var defaultRootFolder = Directory.Exists(activity.DefaultInputFilePath) ? activity.DefaultInputFilePath : optionsService.Retrieve().RootWorkspace;
+			var defaultRootFolder = activity != null && Directory.Exists(activity.DefaultInputFilePath) ? activity.DefaultInputFilePath : optionsService.Retrieve().RootWorkspace;
 
 			var dialogService = ServiceContainer.Current.TryResolve<IOpenFileDialogService>();
 			if (dialogService == null)
