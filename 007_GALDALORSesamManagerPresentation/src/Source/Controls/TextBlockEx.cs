@@ -26,7 +26,8 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 			if (textBlockEx != null)
 			{
 				textBlockEx.Inlines.Clear();
-				textBlockEx.Inlines.AddRange((IEnumerable<Inline>) args.NewValue);
+				if (args.NewValue != null)
+					textBlockEx.Inlines.AddRange((IEnumerable<Inline>) args.NewValue);
 			}
 		}
 	}
