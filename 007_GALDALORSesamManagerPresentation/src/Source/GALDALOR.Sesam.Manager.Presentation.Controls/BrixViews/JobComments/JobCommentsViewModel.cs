@@ -143,6 +143,8 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls
 
             if (message.NewJob == null)
             {
+                _job = null;
+                IsEditing = false;
                 Comments = string.Empty;
                 Editable = false;
                 return;
