@@ -63,6 +63,10 @@ namespace Allegro.TaskExecution
                         {
                             TaskExecutor(this, (C)context);
                         }
+                        else if (GeneralExecutor != null)
+                        {
+                            GeneralExecutor(context);
+                        }
                     }
                 }
             }
