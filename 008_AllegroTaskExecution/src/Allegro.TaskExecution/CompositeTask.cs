@@ -268,6 +268,12 @@ namespace Allegro.TaskExecution
 
             if (reader.NodeType != XmlNodeType.EndElement)  // parameter children
             {
+                if (reader.IsEmptyElement)
+                {
+                    reader.Read();
+                    return;
+                }
+
                 reader.ReadStartElement("Tasks");
 
                 bool hasMoreTasks = reader.NodeType != XmlNodeType.EndElement;
@@ -293,8 +299,8 @@ namespace Allegro.TaskExecution
                         reader.Skip();
                     }
 
-                    hasMoreTasks = reader.Read();
                     reader.ReadEndElement();
+                    hasMoreTasks = reader.MoveToContent() != XmlNodeType.EndElement;
                 }
 
                 reader.ReadEndElement();
