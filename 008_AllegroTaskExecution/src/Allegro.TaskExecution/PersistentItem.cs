@@ -81,6 +81,7 @@ namespace Allegro.TaskExecution
 
         public void ReadXml(XmlReader reader)
         {
+            int depth = reader.Depth;
             string oid = reader.GetAttribute("oid");
             if (!string.IsNullOrEmpty(oid))
             {
@@ -88,6 +89,14 @@ namespace Allegro.TaskExecution
             }
             Name = reader.GetAttribute("name");
             ReadXmlContent(reader);
+            if (reader.NodeType == XmlNodeType.Element && reader.Depth == depth)
+            {
+                reader.Skip();
+            }
+            else if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
+            {
+                reader.ReadEndElement();
+            }
         }
 
         public void WriteXml(XmlWriter writer)
