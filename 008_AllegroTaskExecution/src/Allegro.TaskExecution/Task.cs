@@ -591,6 +591,8 @@ namespace Allegro.TaskExecution
                 Console.WriteLine(msg);
                 
                 Log.Error(msg, theTaskControl, LogEventTypes.FailureEvent);
+
+                theContext.Complete(theTask);
             }
         }
 
@@ -640,6 +642,8 @@ namespace Allegro.TaskExecution
                 Console.WriteLine(msg);
                                 
                 Log.Error(msg, theTaskControl, LogEventTypes.FailureEvent);
+
+                theContext.Complete(theTask);
             }
 
             // Inform those who care that this task has completed.
