@@ -158,6 +158,11 @@ namespace Allegro.TaskExecution {
                         case "string":
                             collection.Add(strValue);
                             break;
+                        case "Value":
+                            XPathNavigator valueNavigator = navigator.Clone();
+                            o = valueNavigator.MoveToFirstChild() ? XmlPersist.LoadObject<object>(valueNavigator, persistenceContext) : null;
+                            collection.Add(o);
+                            break;
                         default:
                             o = XmlPersist.LoadObject<object>(navigator, persistenceContext);
                             collection.Add(o);
