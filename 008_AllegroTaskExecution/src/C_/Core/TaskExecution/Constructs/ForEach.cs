@@ -108,7 +108,11 @@ namespace Allegro.TaskExecution {
                             coordination.RegisterTaskInContext(Do);
                         }
 
-                        ThreadPool.QueueUserWorkItem(Task.RunTask, new TaskExecutionRecord { Context = ictx, Task = Do });
+                        if (contextDerivation != null) {
+                            ThreadPool.QueueUserWorkItem(Task.RunTask, new TaskExecutionRecord { Context = ictx, Task = Do });
+                        } else {
+                            Do.Execute(ictx);
+                        }
                     }
                     ITaskContextCoordination parentCoordination = ectx as ITaskContextCoordination;
                     if (parentCoordination != null) {
@@ -158,7 +162,11 @@ namespace Allegro.TaskExecution {
                             Items = singleObjectBatch,
                             ItemVarName = Var
                         };
-                        ThreadPool.QueueUserWorkItem(Task.RunTaskBatch, batch);
+                        if (contextDerivation != null) {
+                            ThreadPool.QueueUserWorkItem(Task.RunTaskBatch, batch);
+                        } else {
+                            Task.RunTaskBatch(batch);
+                        }
                         execBatches.Add(batch);
                     }
                     foreach (TaskExecutionBatch batch in execBatches) {
