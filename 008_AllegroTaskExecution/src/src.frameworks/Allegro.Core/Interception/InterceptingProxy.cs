@@ -31,7 +31,7 @@ namespace Allegro.Interception
 
             InterceptingProxy proxy = obj as InterceptingProxy;
 
-            return proxy != null && _realObject != null && proxy._realObject != null;
+            return proxy != null && _realObject != null && proxy._realObject != null && _realObject.Equals(proxy._realObject);
         }
 
         protected bool PreInvoke(MethodBase currentMethod, object[] args)
