@@ -32,7 +32,8 @@ namespace Allegro.Interception
                     return;
                 }
 
-                _i2 = InterceptingProxyFactory<I2>.CreateProxy(_o.InnerInterface);
+                _o.InnerInterface = value;
+                _i2 = InterceptingProxyFactory<I2>.CreateProxy(value);
             }
         }
     }
