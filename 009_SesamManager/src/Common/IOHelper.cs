@@ -300,7 +300,7 @@ namespace GALDALOR.Sesam.Manager.Common
 
                 if (searchOption == SearchOption.AllDirectories)
                 {
-                    subDirs = root.EnumerateDirectories(searchPattern).
+                    subDirs = root.EnumerateDirectories().
                         SelectMany(x => SafelyEnumerateDirectories(x, searchPattern, searchOption));
                 }
 
