@@ -117,7 +117,7 @@ namespace GALDALOR.Sesam.Manager.Common
         public static int ProcessCount(string key)
         {
             if (!_instance.ContainsKey(key) || _instance[key] == null) return 0;
-            return _instance[key].Count(p => !p.Process.HasExited);
+            return _instance[key].Count(p => IsRunning(p.Process));
         }
 
         /// <summary>
@@ -127,7 +127,19 @@ namespace GALDALOR.Sesam.Manager.Common
         /// <returns></returns>
         public static int ProcessCount(Guid jobID)
         {
-            return _instance.Sum(pair => pair.Value.Count(p => p.JobID == jobID && !p.Process.HasExited));
+            return _instance.Sum(pair => pair.Value.Count(p => p.JobID == jobID && IsRunning(p.Process)));
+        }
+
+        private static bool IsRunning(Process process)
+        {
+            try
+            {
+                return !process.HasExited;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
     }
 }
