@@ -10,6 +10,8 @@ namespace GALDALOR.Sesam.Manager.Common
         {
             var sb = new StringBuilder();
 
+            if (oldValue == string.Empty) return str;
+
             var previousIndex = 0;
             var index = str.IndexOf(oldValue, comparison);
             while (index != -1)
@@ -36,10 +38,20 @@ namespace GALDALOR.Sesam.Manager.Common
                 switch (ch)
                 {
                     case '\u0008':
+                        sb.Append("\\b");
+                        break;
                     case '\u0009':
+                        sb.Append("\\t");
+                        break;
                     case '\u000a':
+                        sb.Append("\\n");
+                        break;
                     case '\u000c':
+                        sb.Append("\\f");
+                        break;
                     case '\u000d':
+                        sb.Append("\\r");
+                        break;
                     case '\u0022':
                     case '\u003e':
                     case '\u005c':
