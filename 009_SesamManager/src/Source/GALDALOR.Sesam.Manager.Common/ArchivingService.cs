@@ -29,10 +29,7 @@ namespace GALDALOR.Sesam.Manager.Common
       /// <param name="isCancelled">用来查询某个操作是否取消的回调</param>
       public void Archive(Stream outputStream, IEnumerable<ArchiveFile> files, IsCancelledCallback isCancelled)
       {
-         if (_isCancelled == null)
-         {
-            _isCancelled = isCancelled;
-         }
+         _isCancelled = isCancelled;
          Action<ArchiveFile, ZipFile> addFileTo =
              delegate(ArchiveFile file, ZipFile zip)
              {
@@ -58,10 +55,7 @@ namespace GALDALOR.Sesam.Manager.Common
       /// <param name="isCancelled">用来查询某个操作是否取消的回调</param>
       public void ArchiveDirectory(Stream outputStream, IEnumerable<ArchiveFile> directories, IsCancelledCallback isCancelled)
       {
-         if (_isCancelled == null)
-         {
-            _isCancelled = isCancelled;
-         }
+         _isCancelled = isCancelled;
          Action<ArchiveFile, ZipFile> addFileTo =
              (dir, zip) => zip.AddDirectory(dir.Source, dir.DirectoryPathInArchive);
          Archive(outputStream, directories, addFileTo);
