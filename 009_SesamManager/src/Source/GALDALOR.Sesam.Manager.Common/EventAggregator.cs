@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
+using System.Reflection;
 
 namespace GALDALOR.Sesam.Manager.Common
 {
@@ -182,7 +183,7 @@ namespace GALDALOR.Sesam.Manager.Common
         {
             foreach (Delegate action in this.GetLiveHandlers(messageType))
             {
-                if (message != null)
+                if (!(action is Action))
                 {
                     action.DynamicInvoke(message);
                 }
@@ -264,11 +265,15 @@ namespace GALDALOR.Sesam.Manager.Common
             private readonly bool keepReferenceAlive;
             private readonly object target;
             private readonly SubscriptionToken token;
+            private readonly MethodInfo method;
+            private readonly Type delegateType;
 
             private Subscription(Delegate action, SubscriptionToken token, bool keepReferenceAlive)
             {
                 this.keepReferenceAlive = keepReferenceAlive;
-                this.target = (!keepReferenceAlive) ? (new WeakReference(action)) : ((object)action);
+                this.target = (!keepReferenceAlive && action.Target != null) ? (new WeakReference(action.Target)) : ((object)action);
+                this.method = action.Method;
+                this.delegateType = action.GetType();
                 this.token = token;
             }
 
@@ -279,7 +284,14 @@ namespace GALDALOR.Sesam.Manager.Common
             {
                 get
                 {
-                    return this.keepReferenceAlive ? (Delegate)this.target : (Delegate)((WeakReference)this.target).Target;
+                    Delegate strong = this.target as Delegate;
+                    if (strong != null)
+                    {
+                        return strong;
+                    }
+
+                    object liveTarget = ((WeakReference)this.target).Target;
+                    return liveTarget == null ? null : Delegate.CreateDelegate(this.delegateType, liveTarget, this.method);
                 }
             }
 
