@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Reflection;
 
 namespace GALDALOR.Sesam.Manager.Common
 {
@@ -167,6 +168,7 @@ namespace GALDALOR.Sesam.Manager.Common
         /// </param>
         private void PublishInternal(Type messageType, object message)
         {
+            List<Delegate> handlers = new List<Delegate>();
             lock (this.syncRoot)
             {
                 IList<Subscription> subscriptions;
@@ -177,15 +179,10 @@ namespace GALDALOR.Sesam.Manager.Common
                         for (var i = 0; i < subscriptions.Count; i++)
                         {
                             Subscription subscriptionItem = subscriptions[i];
-                            if (subscriptionItem.Handler != null)
+                            Delegate handler = subscriptionItem.Handler;
+                            if (handler != null)
                             {
-                                if (message != null)
-                                {
-                                    subscriptionItem.Handler.DynamicInvoke(message);
-                                } else
-                                {
-                                    subscriptionItem.Handler.DynamicInvoke();
-                                }
+                                handlers.Add(handler);
                             }
                             else
                             {
@@ -194,6 +191,18 @@ namespace GALDALOR.Sesam.Manager.Common
                             }
                         }
                     }
+                }
+            }
+
+            foreach (Delegate handler in handlers)
+            {
+                if (handler is Action)
+                {
+                    ((Action)handler)();
+                }
+                else
+                {
+                    handler.DynamicInvoke(new object[] { message });
                 }
             }
         }
@@ -277,6 +286,16 @@ namespace GALDALOR.Sesam.Manager.Common
             private readonly bool keepReferenceAlive;
 
             /// <summary>
+            /// 处理方法的元数据
+            /// </summary>
+            private readonly MethodInfo method;
+
+            /// <summary>
+            /// 处理方法的委托类型
+            /// </summary>
+            private readonly Type delegateType;
+
+            /// <summary>
             /// Initializes a new instance of the <see cref="Subscription"/> class.
             /// </summary>
             /// <param name="action">
@@ -291,7 +310,9 @@ namespace GALDALOR.Sesam.Manager.Common
             private Subscription(Delegate action, SubscriptionToken token, bool keepReferenceAlive)
             {
                 this.keepReferenceAlive = keepReferenceAlive;
-                this.target = (!keepReferenceAlive) ? (new WeakReference(action)) : (object)action;
+                this.target = (!keepReferenceAlive && action.Target != null) ? (new WeakReference(action.Target)) : (object)action;
+                this.method = action.Method;
+                this.delegateType = action.GetType();
                 this.token = token;
             }
 
@@ -323,7 +344,14 @@ namespace GALDALOR.Sesam.Manager.Common
             {
                 get
                 {
-                    return this.keepReferenceAlive ? (Delegate)this.target : (Delegate)((WeakReference)this.target).Target;
+                    Delegate strong = this.target as Delegate;
+                    if (strong != null)
+                    {
+                        return strong;
+                    }
+
+                    object liveTarget = ((WeakReference)this.target).Target;
+                    return liveTarget == null ? null : Delegate.CreateDelegate(this.delegateType, liveTarget, this.method);
                 }
             }
 
