@@ -140,6 +140,11 @@ namespace Allegro.TaskExecution
 
         public void ReadXml(XmlReader reader)
         {
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             reader.Read();
 
             while (reader.Name == "Task")
