@@ -149,6 +149,9 @@ namespace GALDALOR.Sesam.Manager.Presentation.Controls {
                 // save file and update default settings, if OK button is clicked
                 if (ret != null && ret.Value) {
                     SaveFile(_saveFileDialogService.FileName, Content);
+                    if (IsDirty) {
+                        return false;
+                    }
                     FilePath = _saveFileDialogService.FileName;
                     _saveDefaultCallback(FilePath);
                     return !IsDirty;
