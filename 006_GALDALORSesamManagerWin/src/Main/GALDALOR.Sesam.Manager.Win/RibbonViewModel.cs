@@ -957,7 +957,7 @@ namespace GALDALOR.Sesam.Manager.Win
                 unchecked
                 {
                     return ((obj.PathInWorkspace != null ? obj.PathInWorkspace.GetHashCode() : 0) * 397)
-                               ^ (fileName != null ? fileName.GetHashCode() : 0);
+                               ^ (fileName != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(fileName) : 0);
                 }
             }
         }
