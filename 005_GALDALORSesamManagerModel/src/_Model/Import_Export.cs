@@ -34,6 +34,8 @@ namespace GALDALOR.Sesam.Manager.Model
 
         private readonly ISerializationService _serializationService;
 
+        private readonly HashSet<string> _jsImportsInProgress = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
         public delegate void ZipDelegate(string fileName, Job job);
 
         public delegate Job UnzipDelegate(string fileName, Job job);
@@ -213,8 +215,21 @@ namespace GALDALOR.Sesam.Manager.Model
 
         public void ImportJs(string fileName, Job job)
         {
-            var code = string.Format("ImportJs(@\"{0}\");", fileName);
-            ImportJs(job, code, "Import Js", File.ReadAllText(fileName));
+            var fullName = Path.GetFullPath(fileName);
+            if (!_jsImportsInProgress.Add(fullName))
+            {
+                throw new InvalidOperationException(string.Format("The script, {0}, is already being imported.", fileName));
+            }
+
+            try
+            {
+                var code = string.Format("ImportJs(@\"{0}\");", fileName);
+                ImportJs(job, code, "Import Js", File.ReadAllText(fileName));
+            }
+            finally
+            {
+                _jsImportsInProgress.Remove(fullName);
+            }
         }
 
         public void ImportXml(string fileName, Job job)
