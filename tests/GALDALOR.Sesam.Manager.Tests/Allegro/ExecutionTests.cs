@@ -132,5 +132,26 @@ namespace GALDALOR.Sesam.Manager.Tests.Allegro
             Assert.True(heldAtBreakpoint);
             Assert.Equal("Start,BreakpointHit,BreakpointResume,Completed", string.Join(",", events));
         }
+
+        [Fact]
+        public void FailingChildOfAParallelRunDoesNotHoldTheRunForever()
+        {
+            var context = new JobContext();
+            ITask job = new Run(new RunDelegate(c => { throw new InvalidOperationException("boom"); }), new RunDelegate(c => c["second"] = true)) { InSequence = false };
+            var run = new Thread(() => job.Execute(context)) { IsBackground = true };
+            run.Start();
+            Assert.True(run.Join(5000));
+            Assert.True(context.HasVariable("second"));
+        }
+
+        [Fact]
+        public void ParallelForEachWithoutDerivedContextsBindsVarToEachItem()
+        {
+            var context = new JobContext();
+            var seen = new List<object>();
+            ITask each = new ForEach { InSequence = false, Var = "x", In = new[] { 1, 2, 3 }, Do = new RunDelegate(c => { Thread.Sleep(50); lock (seen) seen.Add(c["x"]); }) };
+            each.Execute(context);
+            Assert.Equal(new object[] { 1, 2, 3 }, seen);
+        }
     }
 }

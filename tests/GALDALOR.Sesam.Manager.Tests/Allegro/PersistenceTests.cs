@@ -3,8 +3,10 @@ namespace GALDALOR.Sesam.Manager.Tests.Allegro
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Text;
     using System.Xml;
+    using System.Xml.Serialization;
     using System.Xml.XPath;
     using global::Allegro.TaskExecution;
     using Xunit;
@@ -37,6 +39,28 @@ namespace GALDALOR.Sesam.Manager.Tests.Allegro
             var bytes = new byte[30001];
             new Random(1).NextBytes(bytes);
             Assert.Equal(bytes, XmlPersist.LoadObject<Blob>(Navigate(Save(new Blob(bytes)))).ByteArray);
+        }
+
+        [Fact]
+        public void CollectionHoldingATaskAndAListSurvivesSaveAndLoad()
+        {
+            var each = new ForEach { Var = "x", In = new List<object> { new Run("inner"), new List<object> { 1, "s" } }, Do = new Run("body") };
+            var items = ((IEnumerable<object>)Assert.IsType<ForEach>(XmlPersist.LoadObject<ITask>(Navigate(Save(each)))).In).ToList();
+            Assert.Equal("inner", Assert.IsType<Run>(items[0]).Name);
+            Assert.Equal(new object[] { 1, "s" }, (IEnumerable<object>)items[1]);
+        }
+
+        [Fact]
+        public void ListOfTaskTreesSurvivesTheXmlSerializer()
+        {
+            var a = new Run("a");
+            a.AddTask(new Run("a1")).AddTask(new Run("a2"));
+            var serializer = new XmlSerializer(typeof(List<Run>));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, new List<Run> { new Run("b"), a });
+            var runs = (List<Run>)serializer.Deserialize(new StringReader(writer.ToString()));
+            Assert.Equal(new[] { "b", "a" }, runs.Select(r => r.Name));
+            Assert.Equal(new[] { "a1", "a2" }, runs[1].Tasks.Select(t => t.Name));
         }
 
         private static string Save(object item)

@@ -38,5 +38,23 @@ namespace GALDALOR.Sesam.Manager.Tests.Common
                 Assert.Equal(new[] { "Results/", "Sestra1/model.T1.FEM" }, zip.EntryFileNames.OrderBy(n => n).ToArray());
             }
         }
+
+        [Fact]
+        public void ACancelledArchiveDoesNotCancelTheNextOne()
+        {
+            var file = Path.Combine(_dir, "model.T1.FEM");
+            File.WriteAllText(file, "FEM");
+            var service = new ArchivingService();
+            service.Archive(new MemoryStream(), new[] { new ArchiveFile(file, "Sestra1") }, () => true);
+
+            var stream = new MemoryStream();
+            service.Archive(stream, new[] { new ArchiveFile(file, "Sestra1") }, () => false);
+
+            stream.Position = 0;
+            using (var zip = ZipFile.Read(stream))
+            {
+                Assert.Equal(new[] { "Sestra1/model.T1.FEM" }, zip.EntryFileNames.ToArray());
+            }
+        }
     }
 }

@@ -6,6 +6,7 @@ using GALDALOR.Sesam.Manager.Common;
 using GALDALOR.Sesam.Manager.Model;
 using GALDALOR.Sesam.Manager.Model.Activities;
 using GALDALOR.Sesam.Manager.Model.Script;
+using GALDALOR.Sesam.Manager.Model.Utilities;
 using Xunit;
 
 namespace GALDALOR.Sesam.Manager.Tests.Model
@@ -118,6 +119,36 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             var undo = lines.IndexOf("Undo the action {");
             Assert.Equal(new[] { "this.Description = \"edited\";", "Undo the action {", "this.Description = \"edited\";", "}", "this.Description = \"edited\";" },
                          lines.Skip(undo - 1).Take(5));
+        }
+
+        [Theory]
+        [InlineData(EigenvalueSolver.MultifrontLanczos)]
+        [InlineData(EigenvalueSolver.Subspace)]
+        public void AnEigenvalueShiftWithADecimalFractionIsWrittenAsItIs(EigenvalueSolver solver)
+        {
+            var sestra = _fixture.AddActivity<SestraActivity>(_fixture.CreateJob(), "SestraActivity1");
+            sestra.AnalysisType = SestraAnalysisType.Eigenvalue;
+            sestra.EigenvalueSolver = solver;
+            sestra.Shift = "0.5";
+
+            var content = SestraHelper.GetDefaultCmdInputFileContent(sestra);
+
+            Assert.Contains("       0.5", content);
+            Assert.DoesNotContain("0.5.", content);
+        }
+
+        [Fact]
+        public void AMissingCmdInputFileIsTakenByAnActivityNotYetInAJob()
+        {
+            var factory = _fixture.CreateJob().GetService<IObjectFactory>();
+            var sestra = factory.CreateObject<SestraActivity>("SestraActivity1");
+            sestra.AnalysisType = SestraAnalysisType.UserDefined;
+            var genie = factory.CreateObject<GeniEActivity>("GeniEActivity1");
+
+            sestra.CmdInputFile = "missing.inp";
+            genie.CmdInputFile = "missing.js";
+
+            Assert.Equal(new[] { "missing.inp", "missing.js" }, new[] { sestra.CmdInputFile, genie.CmdInputFile });
         }
     }
 }

@@ -72,5 +72,17 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             Assert.Contains("// " + error, Journal(job));
             Assert.False(ScriptManager.IsScriptServiceRunning(job.Uid));
         }
+
+        [Fact]
+        public void ASemicolonOrTwoSlashesInAStringStayInTheString()
+        {
+            var job = _fixture.CreateJob();
+            string error;
+
+            Assert.True(CommandWindow.Execute(job.Uid, "this.Description = \"first; second\";\r\nthis.Comments = 'http://example.com';", out error), error);
+
+            Assert.Equal("first; second", job.Description);
+            Assert.Equal("http://example.com", job.Comments);
+        }
     }
 }

@@ -46,6 +46,18 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         }
 
         [Fact]
+        public void AScriptThatImportsItselfIsRefusedInsteadOfRecursing()
+        {
+            var job = _fixture.CreateJob("SelfJs");
+            var file = TempFile(".js");
+            File.WriteAllText(file, "ImportJs(@\"" + file + "\");\r\n");
+
+            var ex = Assert.Throws<InvalidOperationException>(() => _service.ImportJs(file, job));
+
+            Assert.Contains("is already being imported", ex.Message);
+        }
+
+        [Fact]
         public void ExportedJsImportedIntoANewJobGivesTheSameActivitiesAndProperties()
         {
             var source = CreateSourceJob();

@@ -120,5 +120,21 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             Assert.DoesNotContain(DataAccessUtility.LoadJobItems(_fixture.Workspace, true), x => x.Uid == job.Uid);
             Assert.Null(_fixture.Resolve<IRecentJobsProvider>().GetRecentJob(job.Uid));
         }
+
+        [Fact]
+        public void FileGroupsOfRemovedActivitiesAreDroppedAndThoseOfExistingOnesKept()
+        {
+            var job = _fixture.CreateJob();
+            _fixture.AddActivity<SestraActivity>(job, "Solve10");
+            var project = new JobFileProject(job);
+            project.AddGroup(@"Solve\Input");
+            project.AddGroup(@"Solve1\Input");
+            project.AddGroup(@"Solve10\Results");
+            SesamFileProjectSerializer.Serialize(project);
+
+            var groups = new JobFileProject(job).FileGroups.Select(g => g.Path).OrderBy(p => p);
+
+            Assert.Equal(new[] { @"Solve10\Input", @"Solve10\Output", @"Solve10\Results" }, groups);
+        }
     }
 }

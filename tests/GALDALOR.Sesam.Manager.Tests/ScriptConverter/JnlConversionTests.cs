@@ -144,6 +144,63 @@ namespace GALDALOR.Sesam.Manager.Tests.ScriptConverter
         }
 
         [Fact]
+        public void NestedJournal_ThatImportsItself_IsWrittenAsInvalidOnceItRecurs()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "self.jnl"), "RUN GENIE model.js\n@self.jnl\n");
+
+                Assert.Equal(Lines(
+                    "//",
+                    "// Import JNL: self.jnl",
+                    "//",
+                    "GeniEActivity1 = new GeniEActivity();",
+                    "this.Activities.Add(GeniEActivity1);",
+                    "GeniEActivity1.CmdInputFile = @\"_repository\\model.js\";",
+                    "//",
+                    "// Import JNL: self.jnl",
+                    "//",
+                    "// Invalid: @self.jnl - The nested file, self.jnl, is already being imported."),
+                    Convert("@self.jnl\n", null, folder));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ContinuationLine_OfAStatementThatAlsoStandsEarlier_KeepsTheStatementsInOrder()
+        {
+            Assert.Equal(Lines(
+                "CreateJob(\"A\");",
+                "CloseJob();",
+                "CreateJob(\"A\");",
+                "this.Description = @\"Jacket\";"),
+                Convert("PROJECT CREATE A\nPROJECT CLOSE\nPROJECT CREATE A\nJacket\n", true));
+        }
+
+        [Fact]
+        public void ContinuedKeyword_IsMatchedAsAnAbbreviation()
+        {
+            Assert.Equal(Lines(
+                "Sequence1 = new CompositeActivity();",
+                "this.Activities.Add(Sequence1);",
+                "GensodActivity1 = new GensodActivity();",
+                "Sequence1.Activities.Add(GensodActivity1);",
+                "GensodActivity1.CmdInputFile = @\"_repository\\soil.inp\";"),
+                Convert("RUN PILE-SOIL\nGENSOD soil.inp\n"));
+        }
+
+        [Fact]
+        public void StatementWithoutItsRequiredWords_IsWrittenAsInvalid()
+        {
+            Assert.Equal(Lines("// Invalid: SESTRA"), Convert("RUN SESTRA\n"));
+        }
+
+        [Fact]
         public void UnknownKeyword_RaisesInvalidKeywordException_WhichTheConversionWritesAsInvalid()
         {
             var parser = ConverterManager.FindConversion(".jnl").Parser;
