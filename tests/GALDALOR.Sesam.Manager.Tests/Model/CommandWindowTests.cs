@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GALDALOR.Sesam.Manager.Tests.Model
 {
-    /// <summary>What the command window's Execute (007 CommandViewModel) does with the typed text.</summary>
+    /// <summary>What the command window's Execute (CommandViewModel) does with the typed text.</summary>
     internal static class CommandWindow
     {
         public static bool Execute(Guid id, string commandText, out string errorMessage)
