@@ -418,7 +418,7 @@ namespace GALDALOR.Sesam.Manager.Model
         {
             if (colValue.Length != 0 && colValue.Length < length)
             {
-                if (addDescimalPoint)
+                if (addDescimalPoint && !colValue.Contains("."))
                 {
                     colValue = colValue + ".";
                 }
@@ -753,7 +753,7 @@ namespace GALDALOR.Sesam.Manager.Model
             sb.Append(CreateLeftColumn(5, "EIGA", false));
             sb.Append(CreateColumn(5, mode, true));
             sb.Append(CreateColumn(60, string.Empty, false));
-            sb.Append(CreateColumn(10, shift ?? string.Empty, !(shift ?? string.Empty).Contains(".")));
+            sb.Append(CreateColumn(10, shift ?? string.Empty, true));
 
             return sb.ToString();
         }
@@ -832,7 +832,7 @@ namespace GALDALOR.Sesam.Manager.Model
             sb.Append(CreateLeftColumn(5, "EIGS", false));
             sb.Append(CreateColumn(5, mode, true));
             sb.Append(CreateColumn(40, string.Empty, false));
-            sb.Append(CreateColumn(10, shift ?? string.Empty, !(shift ?? string.Empty).Contains(".")));
+            sb.Append(CreateColumn(10, shift ?? string.Empty, true));
             sb.Append(CreateColumn(20, string.Empty, false));
 
             return sb.ToString();
