@@ -271,15 +271,17 @@ namespace GALDALOR.Sesam.Manager.Model
 
         public void CleanFileGroup(string path, string[] extensions)
         {
-            List<SesamFileGroup> fileGroups = this.FileGroups.Where(fg => fg.Path.Equals(path, StringComparison.OrdinalIgnoreCase) || fg.Path.StartsWith(path + @"\", StringComparison.OrdinalIgnoreCase)).ToList();
-
-            this.CleanGroups(fileGroups, extensions);
+            this.CleanGroups(this.GroupsOf(path), extensions);
         }
 
         public void DeleteFileGroup(string path)
         {
-            List<SesamFileGroup> fileGroups = this.FileGroups.Where(fg => fg.Path.Equals(path, StringComparison.OrdinalIgnoreCase) || fg.Path.StartsWith(path + @"\", StringComparison.OrdinalIgnoreCase)).ToList();
-            this.DeleteGroups(fileGroups);
+            this.DeleteGroups(this.GroupsOf(path));
+        }
+
+        private List<SesamFileGroup> GroupsOf(string path)
+        {
+            return this.FileGroups.Where(fg => fg.Path.Equals(path, StringComparison.OrdinalIgnoreCase) || fg.Path.StartsWith(path + @"\", StringComparison.OrdinalIgnoreCase)).ToList();
         }
 
         private void CleanGroups(List<SesamFileGroup> groups, string[] extensions)
