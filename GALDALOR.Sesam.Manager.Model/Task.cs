@@ -466,8 +466,9 @@ namespace GALDALOR.Sesam.Manager.Model
       if (Aborted != null)
       {
         Aborted(this, new EventArgs());
-        _isPostCallbackExecuted = true;
       }
+
+      _isPostCallbackExecuted = true;
     }
 
     private void OnCompleted()
@@ -475,8 +476,9 @@ namespace GALDALOR.Sesam.Manager.Model
       if (Completed != null)
       {
         Completed(this, new EventArgs());
-        _isPostCallbackExecuted = true;
       }
+
+      _isPostCallbackExecuted = true;
     }
 
     private void OnFaulted(Exception exception)
@@ -484,8 +486,9 @@ namespace GALDALOR.Sesam.Manager.Model
       if (Faulted != null)
       {
         Faulted(this, new FaultedEventArgs() { Exception = exception });
-        _isPostCallbackExecuted = true;
       }
+
+      _isPostCallbackExecuted = true;
     }
 
     /// <summary>

@@ -44,6 +44,18 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
         }
 
         [Fact]
+        public void RunAddedWithoutCallbacksStillStops()
+        {
+            var job = _fixture.CreateJob("Run");
+            var sestra = AddSestra(job, "Sestra1", "WRITE R1.SIN");
+
+            var task = Run(sestra, null, (a, data) => _fixture.Resolve<ITaskExecutionService>().AddPendingTask(
+                a, a.CreateExecutableTask(true, data.Keys.ToList()), a.CreateContext(data.Keys.ToList()), data));
+
+            Assert.Equal(TaskStatus.Completed, task.Status);
+        }
+
+        [Fact]
         public void ProgramThatReportsAnErrorFailsTheRunWithAnErrorListMessage()
         {
             var job = _fixture.CreateJob("Run");
@@ -130,14 +142,14 @@ namespace GALDALOR.Sesam.Manager.Tests.Model
             return activity;
         }
 
-        private Task Run(Activity activity, Action<Task> whileRunning = null)
+        private Task Run(Activity activity, Action<Task> whileRunning = null, Func<Activity, Dictionary<Guid, ActivityExecutionData>, Task> create = null)
         {
             var executionData = activity.GetAllActivityProperties(x => x.Uid).ToDictionary(x => x, x => new ActivityExecutionData(x));
             // started and queued off the UI thread (no synchronization context: the events come on the worker), as a script host does
             Task task = null;
             var starter = new Thread(() =>
             {
-                task = activity.CreatePendingTask(true, executionData);
+                task = create != null ? create(activity, executionData) : activity.CreatePendingTask(true, executionData);
                 _fixture.Resolve<ITaskExecutionService>().ExecuteTask(task);
             });
             starter.Start();
