@@ -115,7 +115,7 @@ namespace Allegro.TaskExecution {
                         }
                     }
                     ITaskContextCoordination parentCoordination = ectx as ITaskContextCoordination;
-                    if (parentCoordination != null) {
+                    if (parentCoordination != null || contextDerivation != null) {
                         ICompositeTaskActivity compositeActivity = Activity as ICompositeTaskActivity;
 
                         foreach (Object o in collection) {

@@ -3,6 +3,7 @@ namespace GALDALOR.Sesam.Manager.Tests.Allegro
     using System;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.Linq;
     using System.Threading;
     using global::Allegro.TaskExecution;
     using Xunit;
@@ -152,6 +153,17 @@ namespace GALDALOR.Sesam.Manager.Tests.Allegro
             ITask each = new ForEach { InSequence = false, Var = "x", In = new[] { 1, 2, 3 }, Do = new RunDelegate(c => { Thread.Sleep(50); lock (seen) seen.Add(c["x"]); }) };
             each.Execute(context);
             Assert.Equal(new object[] { 1, 2, 3 }, seen);
+        }
+
+        [Fact]
+        public void ParallelForEachWaitsForItsItemsWhenItsOwnContextDoesNotCoordinate()
+        {
+            var context = new DerivingJobContext();
+            var seen = new List<object>();
+            ITask each = new ForEach { InSequence = false, Var = "x", In = new[] { 1, 2, 3 }, Do = new RunDelegate(c => { Thread.Sleep(200); lock (seen) seen.Add(c["x"]); }) };
+            context.DerivedTaskContexts[each] = new ItemScope();
+            each.Execute(context);
+            lock (seen) Assert.Equal(new object[] { 1, 2, 3 }, seen.OrderBy(x => x));
         }
     }
 }

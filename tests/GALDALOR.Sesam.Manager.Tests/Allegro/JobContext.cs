@@ -67,4 +67,35 @@ namespace GALDALOR.Sesam.Manager.Tests.Allegro
         public void RemoveBreakpoint(string taskId, string breakpointId) { _breakpoints.Remove(taskId + "/" + breakpointId); }
         public bool BreakpointIsSet(string taskId, string breakpointId) { return _breakpoints.Contains(taskId + "/" + breakpointId); }
     }
+
+    /// <summary>A JobContext that hands each task the context kept for it, as a caller deriving contexts does.</summary>
+    public class DerivingJobContext : JobContext, ITaskContextDerivation
+    {
+        public IDictionary<object, IExecutionContext> DerivedTaskContexts { get; } = new Dictionary<object, IExecutionContext>();
+        public IExecutionContext Fork() => new JobContext();
+        public IExecutionContext New(object self) => new JobContext();
+        public IExecutionContext New(object index, object self) => new JobContext();
+        public IExecutionContext FindTaskExecutionContext(object contextKey) => DerivedTaskContexts[contextKey];
+    }
+
+    /// <summary>A context that only derives one JobContext per item and coordinates nothing itself.</summary>
+    public class ItemScope : IExecutionContext, ITaskContextDerivation
+    {
+        public object this[string varName] { get { return null; } set { } }
+        public IList<IContextVariable> Variables => new List<IContextVariable>();
+        public bool HasVariable(string varName) => false;
+        public IExecutionProgressAggregator ProgressAggregator { get; set; }
+        public object This => null;
+        public void SetProgressAndCompute(ITask task, double progress, string msg) { }
+        public void CheckIfSuspendOrAbort() { }
+        public IExecutionContext OuterContext => null;
+        public IExecutionContext RootContext => this;
+        public bool IsExecuting => false;
+        public void Clear() { }
+        public IDictionary<object, IExecutionContext> DerivedTaskContexts { get; } = new Dictionary<object, IExecutionContext>();
+        public IExecutionContext Fork() => new JobContext();
+        public IExecutionContext New(object self) => new JobContext();
+        public IExecutionContext New(object index, object self) => DerivedTaskContexts[index] = new JobContext();
+        public IExecutionContext FindTaskExecutionContext(object contextKey) => DerivedTaskContexts[contextKey];
+    }
 }
