@@ -88,6 +88,7 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Core
             var regex = new Regex(Const.ReferenceRegPattern, 
                             RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.Compiled);
             MatchCollection matched = regex.Matches(input);
+            var parsed = new HashSet<string>();
 
             foreach (Match match in matched)
             {
@@ -95,13 +96,13 @@ namespace GALDALOR.Sesam.Manager.ScriptConverter.Core
                 string refBehaviorType = match.Groups[2].Value;
                 string refParam = match.Groups[4].Value;
 
-                if (!References.ContainsKey(refName))
+                if (parsed.Add(refName))
                 {
                     var reference = new Reference();
                     reference.BehaviorTypes = refBehaviorType.Split(new []{'|'}, 
                         StringSplitOptions.RemoveEmptyEntries);
                     reference.Parameters = Helper.ParseJsonObject(refParam);
-                    References.Add(refName, reference);
+                    References[refName] = reference;
                     input = input.Replace(match.Value, string.Empty);
                 }
                 else

@@ -49,6 +49,25 @@ namespace GALDALOR.Sesam.Manager.Tests.ScriptConverter
         }
 
         [Fact]
+        public void SecondLanguageMayDefineAVerbWithTheSameReference()
+        {
+            var extraParameters = new Dictionary<string, ParameterCollection> { { "ReferenceTest", null } };
+            try
+            {
+                BehaviorManager.Register(new Language { LanguageName = "First" }, new Dictionary<string, string> { { "ReferenceTest", "FIRST #dep::Comment::{}#" } }, extraParameters);
+                BehaviorManager.Register(new Language { LanguageName = "Second" }, new Dictionary<string, string> { { "ReferenceTest", "SECOND #dep::Comment::{}#" } }, extraParameters);
+
+                var behavior = BehaviorManager.GetBehavior("ReferenceTest");
+                Assert.Equal(2, behavior.Output.Count);
+                Assert.Equal("Comment", behavior.References["dep"].BehaviorTypes[0]);
+            }
+            finally
+            {
+                BehaviorManager.BehaviorDictionary.Remove(BehaviorManager.GetBehavior("ReferenceTest"));
+            }
+        }
+
+        [Fact]
         public void TranslateJnl_BuildsTheJobScript()
         {
             Assert.Equal(Lines(
